@@ -1,0 +1,74 @@
+using System.Collections;
+using UnityEngine;
+
+public class CloudSpriteController : MonoBehaviour
+{
+	private bool continueCloudCycle;
+
+	private bool bonusLevel;
+
+	private string cloudType = "cloud";
+
+	private float cycleSpeed = 1f;
+
+	private Coroutine cycleCoroutine;
+
+	private tk2dSprite[] _clouds;
+
+	/// <summary>
+	/// Child sprites are looked up once and cached; children added later are not picked up.
+	/// </summary>
+	private tk2dSprite[] Clouds => _clouds ?? (_clouds = GetComponentsInChildren<tk2dSprite>());
+
+	private IEnumerator CloudColourCycle()
+	{
+		// Steps through sprites named cloudType1 to cloudType4, one per cycleSpeed seconds,
+		// repeating while either flag stays set.
+		do
+		{
+			continueCloudCycle = false;
+			for (int i = 0; i < 4; i++)
+			{
+				string cloudSpriteName = $"{cloudType}{i + 1}";
+				tk2dSprite[] clouds = Clouds;
+				foreach (tk2dSprite tk2dSprite in clouds)
+				{
+					tk2dSprite.SetSprite(cloudSpriteName);
+				}
+				yield return new WaitForSeconds(cycleSpeed);
+			}
+		}
+		while (continueCloudCycle || bonusLevel);
+	}
+
+	private void StopCycle()
+	{
+		// Clearing bonusLevel also ends the loop at the next pass if the coroutine keeps running.
+		bonusLevel = false;
+		if (cycleCoroutine != null)
+		{
+			StopCoroutine(cycleCoroutine);
+			cycleCoroutine = null;
+		}
+	}
+
+	public void StartCycle(float speed)
+	{
+	}
+
+	public void StartContinuousCycle(float speed)
+	{
+	}
+
+	public void SetToNormal()
+	{
+	}
+
+	public void StartBonusCycle()
+	{
+	}
+
+	public void ChangeClouds(string newCloudType = "cloud")
+	{
+	}
+}

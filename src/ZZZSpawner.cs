@@ -1,0 +1,43 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Spawns one Z every 2.75 real seconds while active.
+/// </summary>
+public class ZZZSpawner : MonoBehaviour {
+
+    public GameObject ZObject;
+    bool Spawn = true;
+
+    void OnEnable()
+    {
+        StartCoroutine(SpawnZ());
+    }
+
+    public void ActivateSpawner()
+    {
+        // Checks the flag so a running loop is not doubled.
+        if(!Spawn)
+        {
+            StartCoroutine(SpawnZ());
+        }
+    }
+
+    public void DeActivateSpawner()
+    {
+        // The loop ends after its current wait, so one more Z may still appear.
+        Spawn = false;
+    }
+
+    public IEnumerator SpawnZ()
+    {
+        Spawn = true;
+        while (Spawn)
+        {
+            yield return new WaitForSecondsRealtime(2.75f);
+
+            Instantiate(ZObject, transform.position, Quaternion.identity);
+        }
+        yield return null;
+    }
+}
