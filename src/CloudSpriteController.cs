@@ -54,21 +54,41 @@ public class CloudSpriteController : MonoBehaviour
 
 	public void StartCycle(float speed)
 	{
+		// One pass through the four sprites, speed seconds each; a running cycle restarts.
+		StopCycle();
+		cycleSpeed = speed;
+		cycleCoroutine = StartCoroutine(CloudColourCycle());
 	}
 
 	public void StartContinuousCycle(float speed)
 	{
+		// bonusLevel is the flag that keeps the pass repeating until SetToNormal or another start.
+		StartCycle(speed);
+		bonusLevel = true;
 	}
 
 	public void SetToNormal()
 	{
+		StopCycle();
+		foreach (tk2dSprite cloud in Clouds)
+		{
+			cloud.SetSprite($"{cloudType}1");
+		}
 	}
 
 	public void StartBonusCycle()
 	{
+		StartContinuousCycle(1f);
 	}
 
 	public void ChangeClouds(string newCloudType = "cloud")
 	{
+		// A running cycle picks the new type up at its next step; a character without one keeps
+		// the default clouds.
+		cloudType = string.IsNullOrEmpty(newCloudType) ? "cloud" : newCloudType;
+		foreach (tk2dSprite cloud in Clouds)
+		{
+			cloud.SetSprite($"{cloudType}1");
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Core.Base;
 
 /// <summary>
 /// Grid-bound enemy that wanders or, when a seeker, paths toward the player, and dies on contact

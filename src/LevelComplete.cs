@@ -1,5 +1,4 @@
 using UnityEngine;
-using DanielLochner.Assets;
 
 public class LevelComplete : MonoBehaviour
 {

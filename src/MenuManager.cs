@@ -1,22 +1,11 @@
 using UnityEngine;
-using UnityEngine.Profiling;
 using System.Collections;
 using System.Collections.Generic;
 
 using UnityEngine.UI;
-using tk2dRuntime.TileMap;
-using UnityEngine.Networking;
-using ChestType=CharacterManager.ChestType;
 using Character=CharacterManager.Character;
-using Tapjoy;
-using SocialPlatforms;
-using UnityEngine.SocialPlatforms;
-using SA.Android.Notifications;
-using SA.Security;
 using SA.Common.Pattern;
 using UnityEngine.Rendering;
-using SA.Common.Models;
-using SA.iOS.UIKit;
 using System;
 using Facebook.Unity;
 

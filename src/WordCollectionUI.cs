@@ -1,6 +1,4 @@
 using UnityEngine;
-using ag.TweenEngine;
-using Pathfinding;
 
 /// <summary>
 /// Shows one slot per spawned letter and fills slots in collection order, driven by level events.

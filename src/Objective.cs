@@ -1,0 +1,11 @@
+public enum Objective
+{
+    Word,
+    Fruits,
+    ColourIn,
+    Time,
+    CatchCoinThief,
+    DestroyEnemies,
+    CoinCollection,
+    Jigsaw,
+}

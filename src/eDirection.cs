@@ -1,0 +1,8 @@
+public enum eDirection
+{
+	None,
+	North,
+	East,
+	South,
+	West,
+}

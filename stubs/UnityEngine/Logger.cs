@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.Logger (Unity engine).
+namespace UnityEngine
+{
+    public class Logger
+    {
+        public ILogHandler logHandler;
+
+        public Logger(ILogHandler logHandler) { this.logHandler = logHandler; }
+    }
+}

@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.SerializeField (Unity engine).
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+}

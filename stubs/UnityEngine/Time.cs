@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.Time (Unity engine): the game clock, advanced by EngineLoop.Step.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        public static float deltaTime { get; internal set; }
+        public static float unscaledDeltaTime { get; internal set; }
+        public static float time { get; internal set; }
+        public static float realtimeSinceStartup { get; internal set; }
+        public static int frameCount { get; internal set; }
+        public static float timeScale { get; set; } = 1f;
+    }
+}

@@ -1,0 +1,24 @@
+// Stand-in for 2D Toolkit's UI items (tk2dUIItem, tk2dUITweenItem): buttons whose press raises their events and scene message.
+using System;
+using UnityEngine;
+
+public class tk2dUIItem : MonoBehaviour
+{
+	public GameObject sendMessageTarget;
+	public string SendMessageOnClickMethodName = "";
+
+	public event Action OnDown, OnUp, OnClick, OnRelease;
+	public event Action<tk2dUIItem> OnClickUIItem;
+
+	public void SimulateClick()
+	{
+		OnDown?.Invoke();
+		OnUp?.Invoke();
+		OnClick?.Invoke();
+		OnClickUIItem?.Invoke(this);
+		if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnClickMethodName)) sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this);
+		OnRelease?.Invoke();
+	}
+}
+
+public class tk2dUITweenItem : MonoBehaviour { }

@@ -1,0 +1,36 @@
+using UnityEngine;
+using Xunit;
+
+public class ObjectiveTests
+{
+	static Level MakeLevel(string json)
+	{
+		var level = ScriptableObject.CreateInstance<Level>();
+		JsonUtility.FromJsonOverwrite(json, level);
+		return level;
+	}
+
+	[Fact]
+	public void FailedSessionCompletesNoObjective()
+	{
+		var level = MakeLevel("{}");
+		var stats = new SessionStats { fruitsCollected = 5, state = eSessionState.Failure };
+		Assert.False(new ObjectiveData(Objective.Fruits, 3).IsComplete(level, stats));
+		stats.state = eSessionState.InProgress;
+		Assert.True(new ObjectiveData(Objective.Fruits, 3).IsComplete(level, stats));
+	}
+
+	[Fact]
+	public void TimeObjectiveNeedsVictoryWithoutContinueAndTimeLeft()
+	{
+		var level = MakeLevel("{}");
+		var time = new ObjectiveData(Objective.Time, 0);
+		var stats = new SessionStats { state = eSessionState.Victory, timeLeft = 6 };
+		Assert.True(time.IsComplete(level, stats));
+		stats.ContinueTaken = true;
+		Assert.False(time.IsComplete(level, stats));
+		stats.ContinueTaken = false;
+		stats.timeLeft = 4;
+		Assert.False(time.IsComplete(level, stats));
+	}
+}
