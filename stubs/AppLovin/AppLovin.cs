@@ -38,7 +38,7 @@ public static class AppLovin
 
 	static void Send(params string[] events)
 	{
-		if (AppLovinEvents.runner == null) AppLovinEvents.runner = new GameObject("AppLovinEvents").AddComponent<AppLovinEvents>();
+		if (AppLovinEvents.runner == null) { AppLovinEvents.pending.Clear(); AppLovinEvents.runner = new GameObject("AppLovinEvents").AddComponent<AppLovinEvents>(); }
 		foreach (var e in events) AppLovinEvents.pending.Enqueue(e);
 	}
 

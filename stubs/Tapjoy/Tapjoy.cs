@@ -66,7 +66,7 @@ namespace TapjoyUnity
 
 		public static void Later(Action action)
 		{
-			if (runner == null) runner = new GameObject("TapjoyFrames").AddComponent<TapjoyFrames>();
+			if (runner == null) { pending.Clear(); runner = new GameObject("TapjoyFrames").AddComponent<TapjoyFrames>(); }
 			pending.Enqueue(action);
 		}
 

@@ -54,6 +54,7 @@ namespace UnityEngine
             foreach (var c in components) if (c is T t) return t;
             return default;
         }
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {

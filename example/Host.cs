@@ -1,0 +1,150 @@
+// The start's host: builds a scene, runs frames at 60 a second of game time and carries out the
+// console's commands (wait, click, key, swipe, tap, drag, show, quit).
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine;
+
+public class Host
+{
+	public const float FrameTime = 1f / 60f;
+	static readonly string AssetsFolder = FindAssets();
+
+	public static string AssetPath(string file) { return Path.Combine(AssetsFolder, file); }
+
+	static string FindAssets()
+	{
+		for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+			if (Directory.Exists(Path.Combine(dir.FullName, "assets"))) return Path.Combine(dir.FullName, "assets");
+		return "assets";
+	}
+
+	public void Boot(string scene = "Main")
+	{
+		EngineLoop.Reset();
+		SceneBuilder.Reset();
+		RemoteSettings.Load(AssetPath("remote-settings.json"));
+		var root = SceneBuilder.Object(scene, null, false);
+		MainScene.Build(root.transform);
+		root.SetActive(true);
+		EngineLoop.SceneLoaded(scene);
+		Frames(1);
+	}
+
+	public bool Quit => EngineLoop.HasQuit;
+
+	public void Frames(int count)
+	{
+		for (int i = 0; i < count && !EngineLoop.HasQuit; i++) EngineLoop.Step(FrameTime);
+	}
+
+	public void Wait(float seconds) { Frames(Mathf.Max(1, Mathf.RoundToInt(seconds * 60f))); }
+
+	/// <summary>Carries out one command line; returns what it answers.</summary>
+	public string Run(string line)
+	{
+		var parts = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 0 || parts[0].StartsWith("#")) return null;
+		float F(int i) => float.Parse(parts[i], CultureInfo.InvariantCulture);
+		switch (parts[0])
+		{
+			case "wait": Wait(F(1)); return null;
+			case "click": return Click(parts[1]);
+			case "key": EngineLoop.KeyPress((KeyCode)Enum.Parse(typeof(KeyCode), parts[1], true)); Frames(1); return null;
+			case "tap": Drag(F(1), F(2), F(1), F(2)); return null;
+			case "drag": Drag(F(1), F(2), F(3), F(4)); return null;
+			case "swipe": return Swipe(parts[1]);
+			case "show": return Show();
+			case "quit": EngineLoop.Quit(); return "quit";
+			default: return "unknown command: " + parts[0];
+		}
+	}
+
+	string Click(string name)
+	{
+		var go = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().Select(i => i.gameObject).FirstOrDefault(g => g.name == name);
+		var item = go != null ? go.GetComponent<tk2dUIItem>() : null;
+		var collider = go != null ? go.GetComponent<Collider>() : null;
+		if (item == null || !item.isActiveAndEnabled || (collider != null && !collider.enabled)) return "no button " + name + " on screen";
+		item.SimulateClick();
+		Frames(1);
+		return null;
+	}
+
+	string Swipe(string direction)
+	{
+		float cx = Screen.width / 2f, cy = Screen.height / 2f, d = Screen.dpi;
+		switch (direction)
+		{
+			case "up": Drag(cx, cy, cx, cy + d); break;
+			case "down": Drag(cx, cy, cx, cy - d); break;
+			case "left": Drag(cx, cy, cx - d, cy); break;
+			case "right": Drag(cx, cy, cx + d, cy); break;
+			default: return "swipe up, down, left or right";
+		}
+		return null;
+	}
+
+	void Drag(float x1, float y1, float x2, float y2)
+	{
+		EngineLoop.MouseMove(x1, y1);
+		EngineLoop.MouseButton(0, true);
+		Frames(1);
+		const int steps = 6;
+		for (int i = 1; i <= steps; i++)
+		{
+			EngineLoop.MouseMove(Mathf.Lerp(x1, x2, i / (float)steps), Mathf.Lerp(y1, y2, i / (float)steps));
+			Frames(1);
+		}
+		EngineLoop.MouseButton(0, false);
+		Frames(2);
+	}
+
+	public string Show()
+	{
+		var s = new StringBuilder();
+		var menu = MenuManager.Instance;
+		var game = GameManager.Instance;
+		s.AppendLine("menu: " + (menu != null ? menu.MenuState.ToString() : "-") + (menu != null && menu.PopUpActivated ? " (popup open)" : ""));
+		s.AppendLine("coins: " + UserDetails.playerdetails.Currency + "  highscore: " + UserDetails.playerdetails.Highscore + "  highest level: " + UserDetails.playerdetails.HighestLevel + "  detonators: " + UserDetails.playerdetails.amountOfDetonators);
+		if (game != null)
+		{
+			var stats = game.SessionStats;
+			s.AppendLine("level: " + game.CurrentLevel + (game.IsBonusLevel ? " (bonus)" : "") + (UserDetails.ARCADEMODE ? " arcade level " + UserDetails.ArcadeLevel : "") + "  state: " + stats.state + "  score: " + stats.score + "  time left: " + stats.timeLeft.ToString("0.0", CultureInfo.InvariantCulture));
+		}
+		var buttons = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().Where(i => i.enabled).Select(i => i.name).Distinct();
+		s.AppendLine("buttons: " + string.Join(" ", buttons));
+		s.Append(Grid());
+		return s.ToString().TrimEnd();
+	}
+
+	/// <summary>A text picture of the current level: one character a cell.</summary>
+	static string Grid()
+	{
+		var controller = LevelController.Instance;
+		var level = controller != null ? controller.CurrentLevel : null;
+		if (level == null) return "";
+		var cells = new char[level.Width * level.Height];
+		for (int i = 0; i < cells.Length; i++) cells[i] = level.IsTeleporter(i) ? 'T' : level.IsTrigger(i) ? '!' : level.IsMovableTile(i) ? 'm' : level.IsFloor(i) ? '.' : ' ';
+		void Mark<T>(char c, Func<T, int> position) where T : Component
+		{
+			foreach (var o in UnityEngine.Object.FindObjectsOfType<T>())
+			{
+				int p = position(o);
+				if (p >= 0 && p < cells.Length) cells[p] = c;
+			}
+		}
+		Mark<Coin>('c', o => o.LevelPosition);
+		Mark<Fruit>('f', o => o.LevelPosition);
+		Mark<Letter>('l', o => o.LevelPosition);
+		Mark<Powerup>('p', o => o.LevelPosition);
+		Mark<Bit>('b', o => o.LevelPosition);
+		Mark<Enemy>('E', o => o.LevelPosition);
+		Mark<Player>('P', o => o.LevelPosition);
+		var s = new StringBuilder();
+		for (int y = 0; y < level.Height; y++) s.Append("| ").Append(new string(cells, y * level.Width, level.Width)).AppendLine(" |");
+		return s.ToString();
+	}
+}
