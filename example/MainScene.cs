@@ -7,7 +7,7 @@ public static partial class MainScene
 	public static void Build(Transform root)
 	{
 		Make<UserDetails>("UserDetails", root);
-		Make<MusicManager>("MusicManager", root);
+		Make<MusicManager>("MusicManager", root).gameObject.AddComponent<AudioSource>();
 		Make<BackButtonController>("BackButtonController", root);
 		var characters = Make<CharacterManager>("CharacterManager", root);
 		Make<AchievementsManager>("AchievementsManager", root);
@@ -19,6 +19,6 @@ public static partial class MainScene
 		BuildCharacters(characters, menu);
 		BuildLevels(game);
 		BuildTutorials(menu);
-		BuildMenus(menu);
+		BuildMenus(menu, game);
 	}
 }

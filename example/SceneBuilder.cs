@@ -12,10 +12,20 @@ using Object = UnityEngine.Object;
 public static class SceneBuilder
 {
 	const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-	static readonly Dictionary<Type, Component> singletons = new Dictionary<Type, Component>();
+	// The scene holds one of each of the game's panels and managers, which every reference shares;
+	// these kinds come many to a scene, one per reference.
+	static readonly Type[] Many = { typeof(PopUpPanel), typeof(ColourCycle), typeof(AtlasAnimator), typeof(ScorePulse), typeof(PopUpText),
+		typeof(PulseScale), typeof(LevelTile), typeof(Enemy), typeof(Player), typeof(Collectable), typeof(ITutorial), typeof(ToggleMuteButton) };
+	static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
 	static readonly Stack<Type> building = new Stack<Type>();
+	static int inPrefab;
 
-	public static void Reset() { singletons.Clear(); }
+	public static void Reset() { shared.Clear(); }
+
+	static bool Shared(Type type)
+	{
+		return inPrefab == 0 && type.Assembly == typeof(MenuManager).Assembly && !Many.Any(m => m.IsAssignableFrom(type));
+	}
 
 	public static GameObject Object(string name, Transform parent, bool active = true)
 	{
@@ -38,7 +48,7 @@ public static class SceneBuilder
 		building.Push(type);
 		foreach (var part in go.GetComponents<Component>())
 		{
-			if (IsSingleton(part.GetType())) singletons[part.GetType()] = part;
+			if (Shared(part.GetType()) && !shared.ContainsKey(part.GetType())) shared[part.GetType()] = part;
 			Fill(part);
 		}
 		building.Pop();
@@ -50,7 +60,9 @@ public static class SceneBuilder
 	{
 		var go = EngineLoop.Prefab(name);
 		var c = (T)go.AddComponent(typeof(T));
+		inPrefab++;
 		Fill(c);
+		inPrefab--;
 		if (resourcesPath != null) Resources.Register(resourcesPath, go);
 		return c;
 	}
@@ -88,12 +100,6 @@ public static class SceneBuilder
 			if (f != null) return f;
 		}
 		throw new MissingFieldException(type.Name, name);
-	}
-
-	static bool IsSingleton(Type type)
-	{
-		return type.GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy) != null
-			|| type.GetField("Instance", BindingFlags.Static | BindingFlags.Public) != null;
 	}
 
 	static bool Serialized(FieldInfo f)
@@ -136,13 +142,15 @@ public static class SceneBuilder
 		{
 			if (type == typeof(Collider)) type = typeof(BoxCollider);
 			if (type.IsAbstract || type.IsInterface) return null;
-			if (singletons.TryGetValue(type, out var single)) return single;
+			if (Shared(type) && shared.TryGetValue(type, out var single)) return single;
 			if (building.Contains(type)) return null;
 			if (name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0)
 			{
 				var prefab = EngineLoop.Prefab(title);
 				var pc = prefab.AddComponent(type);
+				inPrefab++;
 				Fill(pc);
+				inPrefab--;
 				return pc;
 			}
 			return Make(type, title, parent);

@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs the start's host on a fresh save folder, with its log captured.</summary>
+public class Start : IDisposable
+{
+	public readonly Host Host = new Host();
+	public readonly string Data = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+	readonly StringWriter log = new StringWriter();
+	readonly TextWriter console = Console.Out;
+
+	public Start()
+	{
+		Environment.SetEnvironmentVariable("GAME_DATA", Data);
+		Console.SetOut(log);
+	}
+
+	public string Log => log.ToString();
+
+	/// <summary>Runs command lines; returns what they answered.</summary>
+	public string Run(params string[] lines)
+	{
+		var answers = new StringWriter();
+		foreach (var line in lines) answers.WriteLine(Host.Run(line));
+		return answers.ToString();
+	}
+
+	public void Dispose()
+	{
+		Console.SetOut(console);
+		if (Directory.Exists(Data)) Directory.Delete(Data, true);
+	}
+}
