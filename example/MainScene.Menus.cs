@@ -57,6 +57,16 @@ public static partial class MainScene
 		Button("QuitYesButton", quitPanel, quit, "QuitApplication");
 		Button("QuitNoButton", quitPanel, quit, "ClosePanelPressed");
 
+		// Panels that MenuManager opens start closed.
+		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
+		levelStart.gameObject.SetActive(false);
+		var goals = Get<GameObject>(levelStart, "NormalDisplay").transform;
+		Set(levelStart, "objectiveText", new[] { Make<tk2dTextMesh>("Goal1", goals), Make<tk2dTextMesh>("Goal2", goals), Make<tk2dTextMesh>("Goal3", goals) });
+		Set(levelStart, "stars", new[] { Make<tk2dSprite>("GoalStar1", goals), Make<tk2dSprite>("GoalStar2", goals), Make<tk2dSprite>("GoalStar3", goals) });
+		Button("LevelStartPlayButton", Get<GameObject>(levelStart, "ButtonSet1").transform, levelStart, "PlayButton");
+		Button("LevelStartBackButton", Get<GameObject>(levelStart, "ButtonSet1").transform, levelStart, "BackButton");
+		Button("LevelStartMenuButton", Get<GameObject>(levelStart, "ButtonSet1").transform, levelStart, "MenuButton");
+
 		// Overlays start switched off; MenuManager turns them on with their state.
 		var continueOverlay = Get<ContinueOverlay>(menu, "InGameContinue");
 		continueOverlay.enabled = false;

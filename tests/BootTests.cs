@@ -18,7 +18,7 @@ public class BootTests
 		Assert.Equal(MenuManager.State.PreGame_Display, MenuManager.Instance.MenuState);
 		Assert.Equal(0, GameManager.Instance.CurrentLevel);
 		Assert.Contains("P", start.Run("show"));
-		Assert.DoesNotContain("Exception", start.Log);
+		Assert.True(!start.Log.Contains("Exception"), start.Log);
 	}
 
 	[Fact]
