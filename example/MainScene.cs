@@ -20,5 +20,8 @@ public static partial class MainScene
 		BuildLevels(game);
 		BuildTutorials(menu);
 		BuildMenus(menu, game);
+		BuildQuest(menu, game);
+		BuildRewards(menu);
+		BuildServices(menu);
 	}
 }
