@@ -55,7 +55,7 @@ public static partial class MainScene
 		Set(menu, "ConfirmQuitPopup", quit);
 		var quitPanel = Get<GameObject>(quit, "DisplayPanel").transform;
 		Button("QuitYesButton", quitPanel, quit, "QuitApplication");
-		Button("QuitNoButton", quitPanel, quit, "ClosePanelPressed");
+		Button("QuitNoButton", quitPanel, quit, "ClosePanelPressed").gameObject.AddComponent<BackButtonHandler>();
 
 		// Panels that MenuManager opens start closed.
 		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
@@ -73,6 +73,10 @@ public static partial class MainScene
 		Set(continueOverlay, "ContinueCosts", new[] { 50, 100, 200 });
 		Set(continueOverlay, "ArcadeContinueCosts", new[] { 100, 200 });
 		Get<DeathOverlay>(menu, "InGameDeath").enabled = false;
+
+		// Popups' close buttons answer the back key.
+		foreach (var item in Get<CalendarReward>(menu, "calendarReward").GetComponentsInChildren<tk2dUIItem>(true))
+			if (item.name == "CalendarCloseButton") item.gameObject.AddComponent<BackButtonHandler>();
 
 		// The fuse timer: 48 sections burn down, one a notch.
 		var timer = Get<LevelTimer>(menu, "GameTimer");

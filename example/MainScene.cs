@@ -23,5 +23,6 @@ public static partial class MainScene
 		BuildQuest(menu, game);
 		BuildRewards(menu);
 		BuildServices(menu);
+		BuildArcade(menu, game);
 	}
 }

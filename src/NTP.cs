@@ -35,7 +35,7 @@ public class NTP
 
         try
         {
-            asyncResult = socket.BeginConnect("time.google.com", 123, null, null);
+            asyncResult = socket.BeginConnect(RemoteSettings.GetString(RemoteSettingsKeys.NTPHost, "time.google.com"), RemoteSettings.GetInt(RemoteSettingsKeys.NTPPort, 123), null, null);
         }
 
         catch

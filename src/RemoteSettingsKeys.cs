@@ -56,4 +56,7 @@ public class RemoteSettingsKeys
     public const string CoinThiefSpeedIncrement = "CoinThiefSpeedIncrement";
 
     public const string FlyingEnemySpeed = "FlyingEnemySpeed";
+
+    public const string NTPHost = "NTPHost";
+    public const string NTPPort = "NTPPort";
 }

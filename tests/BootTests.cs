@@ -40,7 +40,7 @@ public class BootTests
 		start.Host.Boot();
 		start.Run("wait 8");
 		Assert.False(UserDetails.MusicOn);
-		start.Run("click CalendarCloseButton", "key Escape");
+		start.Run("key Escape", "key Escape");
 		Assert.True(MenuManager.Instance.PopUpActivated);
 		start.Run("click QuitYesButton");
 		Assert.True(start.Host.Quit);

@@ -27,6 +27,9 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) =>
             values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (int)e.GetDouble() : defaultValue;
 
+        public static string GetString(string key, string defaultValue = "") =>
+            values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
+
         public static float GetFloat(string key, float defaultValue = 0f) =>
             values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? (float)e.GetDouble() : defaultValue;
     }
