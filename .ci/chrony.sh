@@ -6,9 +6,13 @@ pid=/tmp/game-chrony/chronyd.pid
 case "$1" in
 	start)
 		command -v chronyd >/dev/null || { apt-get update -q && apt-get install -y -q chrony; }
+		if [ -f "$pid" ] && kill -0 "$(cat "$pid")" 2>/dev/null; then echo "chrony already running"; exit 0; fi
 		mkdir -p /tmp/game-chrony
 		chronyd -x -f "$conf";;
 	stop)
-		if [ -f "$pid" ]; then kill "$(cat "$pid")"; fi;;
+		[ -f "$pid" ] || exit 0
+		p=$(cat "$pid"); kill "$p" 2>/dev/null || true
+		for i in $(seq 50); do kill -0 "$p" 2>/dev/null || break; sleep 0.1; done
+		rm -f "$pid";;
 	*) echo "usage: $0 start|stop" >&2; exit 2;;
 esac

@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 
@@ -24,13 +25,30 @@ public class Host
 	public void Boot(string scene = "Main")
 	{
 		EngineLoop.Reset();
+		ForgetDestroyedHandlers();
 		SceneBuilder.Reset();
+		// The same input plays the same game: levels, enemies and drops come from a fixed seed.
+		UnityEngine.Random.InitState(0);
 		RemoteSettings.Load(AssetPath("remote-settings.json"));
 		var root = SceneBuilder.Object(scene, null, false);
-		MainScene.Build(root.transform);
+		if (scene == "LevelTest") MainScene.BuildLevelTest(root.transform); else MainScene.Build(root.transform);
 		root.SetActive(true);
+		// The remote fetch answers once the scene is awake, raising Updated for its listeners.
+		RemoteSettings.Load(AssetPath("remote-settings.json"));
 		EngineLoop.SceneLoaded(scene);
 		Frames(1);
+	}
+
+	/// <summary>A new process holds no handlers of an earlier scene's objects: static events drop the destroyed ones.</summary>
+	static void ForgetDestroyedHandlers()
+	{
+		foreach (var type in typeof(MenuManager).Assembly.GetTypes().Concat(typeof(EngineLoop).Assembly.GetTypes()))
+		{
+			if (type.ContainsGenericParameters) continue;
+			foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+				if (typeof(Delegate).IsAssignableFrom(f.FieldType) && !f.IsInitOnly && f.GetValue(null) is Delegate d)
+					f.SetValue(null, Delegate.Combine(d.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o != null).ToArray()));
+		}
 	}
 
 	public bool Quit => EngineLoop.HasQuit;
@@ -82,7 +100,12 @@ public class Host
 			case "down": Drag(cx, cy, cx, cy - d); break;
 			case "left": Drag(cx, cy, cx - d, cy); break;
 			case "right": Drag(cx, cy, cx + d, cy); break;
-			default: return "swipe up, down, left or right";
+			// The grid lies diagonally on screen: up-right is north, down-right east, down-left south, up-left west.
+			case "upright": Drag(cx, cy, cx + d, cy + d); break;
+			case "downright": Drag(cx, cy, cx + d, cy - d); break;
+			case "downleft": Drag(cx, cy, cx - d, cy - d); break;
+			case "upleft": Drag(cx, cy, cx - d, cy + d); break;
+			default: return "swipe up, down, left, right, upright, downright, downleft or upleft";
 		}
 		return null;
 	}
@@ -112,13 +135,23 @@ public class Host
 		if (game != null)
 		{
 			var stats = game.SessionStats;
-			s.AppendLine("level: " + game.CurrentLevel + (game.IsBonusLevel ? " (bonus)" : "") + (UserDetails.ARCADEMODE ? " arcade level " + UserDetails.ArcadeLevel : "") + "  state: " + stats.state + "  score: " + stats.score + "  time left: " + stats.timeLeft.ToString("0.0", CultureInfo.InvariantCulture));
+			s.AppendLine("level: " + game.CurrentLevel + (game.IsBonusLevel ? " (bonus)" : "") + (UserDetails.ARCADEMODE ? " arcade level " + UserDetails.ArcadeLevel : "") + "  state: " + stats.state + "  score: " + stats.score + "  time left: " + (stats.state == eSessionState.InProgress && game.CurrentLevel >= 0 ? game.levelTimer.GameTimer : stats.timeLeft).ToString("0.0", CultureInfo.InvariantCulture)
+				+ (game.CurrentLevel >= 0 && !game.IsBonusLevel && !UserDetails.ARCADEMODE ? "  stars: " + Stars(UserDetails.playerdetails.levelStars[game.CurrentLevel % game.LevelCount]) + "/3" : ""));
+			var nodes = UnityEngine.Object.FindObjectsOfType<OverworldLevel>().Where(n => n.Level < game.LevelCount).OrderBy(n => n.Level).Select(n => n.name + (n.IsUnlocked ? " " + Stars(UserDetails.playerdetails.levelStars[n.Level]) + "/3" : " locked"));
+			if (nodes.Any()) s.AppendLine("overworld: " + string.Join(", ", nodes));
 		}
-		var buttons = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().Where(i => i.enabled).Select(i => i.name).Distinct();
+		var characters = CharacterManager.Instance;
+		if (characters != null && characters.CurrentCharacter != null)
+			s.AppendLine("character: " + characters.CurrentCharacter.CharacterID + " (" + characters.CurrentBonus + ")  unlocked: " + string.Join(" ", characters.Characters.Where(c => c.Unlocked).Select(c => c.CharacterID))
+				+ "  power-up levels: " + string.Join(" ", new[] { Powerup.ePowerupType.Score, Powerup.ePowerupType.Timer, Powerup.ePowerupType.Rage, Powerup.ePowerupType.Shield, Powerup.ePowerupType.Speed }.Select(t => t + " " + Powerup.GetPowerupLevel(t))));
+		var buttons = UnityEngine.Object.FindObjectsOfType<tk2dUIItem>().Where(i => i.enabled && (i.GetComponent<Collider>() == null || i.GetComponent<Collider>().enabled)).Select(i => i.name).Distinct();
 		s.AppendLine("buttons: " + string.Join(" ", buttons));
+		s.AppendLine("texts: " + string.Join(" | ", UnityEngine.Object.FindObjectsOfType<tk2dTextMesh>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => t.name + ": " + t.text)));
 		s.Append(Grid());
 		return s.ToString().TrimEnd();
 	}
+
+	static int Stars(int bits) { return (bits & 1) + (bits >> 1 & 1) + (bits >> 2 & 1); }
 
 	/// <summary>A text picture of the current level: one character a cell.</summary>
 	static string Grid()

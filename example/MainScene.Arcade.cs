@@ -24,11 +24,16 @@ public static partial class MainScene
 		popup.ClaimButton.name = "AchievementClaimButton";
 		Button(popup.ClaimButton, popup, "ClaimReward");
 
+		// LevelStart's second button set, shown on the first arcade round (UserDetails.TutorialActive), starts play.
+		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
+		Button("LevelStartArcadePlayButton", Get<GameObject>(levelStart, "ButtonSet2").transform, levelStart, "PlayButton");
+
 		// LevelComplete's arcade buttons and the bonus buttons.
 		var complete = Get<LevelComplete>(game, "levelComplete");
 		var arcade = Get<GameObject>(complete, "arcadeButtons").transform;
 		Button("ArcadeReplayButton", arcade, complete, "ReplayButton");
 		Button("ArcadeHomeButton", arcade, complete, "HomeButton");
 		Button("ArcadeCharacterButton", arcade, complete, "LevelCompleteCharacterSelect");
+
 	}
 }

@@ -23,6 +23,8 @@ public static partial class MainScene
 		BuildQuest(menu, game);
 		BuildRewards(menu);
 		BuildServices(menu);
+		BuildShop(menu, game);
+		BuildSettings(menu);
 		BuildArcade(menu, game);
 	}
 }

@@ -343,9 +343,10 @@ public class GameManager : MonoBehaviour
                 tutorialNames.Add("Tutorials/TutorialWanderer");
             }
         }
-        // Drops tutorials the player has already seen. Begin proceeds only when nothing is left.
+        // Drops tutorials the player has already seen. Begin proceeds when nothing is left, or when
+        // the run is still open (its callback after the back key closed it early).
         tutorialNames.RemoveWhere(UserDetails.HasSeenTutorial);
-        if (tutorialNames.Count > 0)
+        if (tutorialNames.Count > 0 && !TutorialController.gameObject.activeSelf)
         {
             TutorialController.ShowTutorials(tutorialNames.ToArray(), Begin);
             return true;

@@ -125,7 +125,7 @@ public class GatchaMachine : MonoBehaviour
 
 	/// <summary>
 	/// Works out free or paid mode and the idle visuals from current balances. Update calls it
-	/// every frame while no roll is free.
+	/// every frame while no roll is free and no pull is under way (it clears the pull).
 	/// </summary>
 	private void ResetGatcha()
 	{
@@ -410,7 +410,7 @@ public class GatchaMachine : MonoBehaviour
 		if (gatchaInProgress)
 			return;
 
-		if (!freeGatchaAvailable)
+		if (!freeGatchaAvailable && dragInputPosition == Vector3.zero)
 			ResetGatcha ();
 
 		if (freeGatchaAvailable || UserDetails.playerdetails.Currency >= gatchaCost)

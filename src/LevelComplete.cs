@@ -211,6 +211,7 @@ public class LevelComplete : MonoBehaviour
     }
 
     void OnDestroy() {
+        AdsHelper.OnVideoComplete -= OnVideoComplete;
         RemoteSettings.Updated -= HandleRemoteUpdate;
     }
 
@@ -639,8 +640,8 @@ public class LevelComplete : MonoBehaviour
 
     public void NextButton( )
     {
-        // Level index 99 is treated as the last. Past it, Next goes to the main menu.
-        if ( GameManager.Instance.CurrentLevel < 99 )
+        // The last level has no next one, so Next goes to the main menu.
+        if ( GameManager.Instance.CurrentLevel + 1 < GameManager.Instance.LevelCount )
         {
             int nextLevelNo = GameManager.Instance.CurrentLevel + 1;
 

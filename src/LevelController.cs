@@ -390,7 +390,8 @@ public class LevelController : MonoBehaviour {
 
         tile.HasBeenTouched = true;
         tile.GetComponent<Renderer>().material = CurrentTheme.Random;
-        MusicManager.Instance.PlayPaintTile();
+        if (MusicManager.Instance != null)
+            MusicManager.Instance.PlayPaintTile();
 
         if (OnTilePainted != null) {
             OnTilePainted();
@@ -809,9 +810,9 @@ public class LevelController : MonoBehaviour {
             enemyPrefabs[i].gameObject.SetActive(true);
         }
 
-        // Spawn coin thief
+        // Spawn coin thief: every fifth arcade level from the fifth (ArcadeLevel 4, 9, 14...)
         if (UserDetails.ARCADEMODE 
-                && UserDetails.ArcadeLevel > 4 && UserDetails.ArcadeLevel % 5 == 4) {
+                && UserDetails.ArcadeLevel >= 4 && UserDetails.ArcadeLevel % 5 == 4) {
             coinThiefPrefab.gameObject.SetActive(false);
 
             int firstSpawnPoint = spawnPoints[spawnPoints.Length - 1];

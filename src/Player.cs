@@ -261,6 +261,8 @@ public class Player : MonoBehaviour, ILevelPosition
     /// </summary>
     private void UpdateInput()
     {
+        UpdateInputKeyboard();
+
         if (Input.GetMouseButtonDown(0))
         {
             initialInputPosition = Input.mousePosition;

@@ -33,4 +33,17 @@ public class ObjectiveTests
 		stats.timeLeft = 4;
 		Assert.False(time.IsComplete(level, stats));
 	}
+
+	[Fact]
+	public void CountObjectivesNeedTheirAmountAndFlagObjectivesTheirFlag()
+	{
+		var level = MakeLevel("{}");
+		var stats = new SessionStats { coinsThiefsKilled = 1, enemiesKilled = 2, coinsCollected = 9, bitsCollected = 8, wordComplete = true };
+		Assert.True(new ObjectiveData(Objective.CatchCoinThief, 1).IsComplete(level, stats));
+		Assert.False(new ObjectiveData(Objective.DestroyEnemies, 3).IsComplete(level, stats));
+		Assert.False(new ObjectiveData(Objective.CoinCollection, 10).IsComplete(level, stats));
+		Assert.True(new ObjectiveData(Objective.Jigsaw, 8).IsComplete(level, stats));
+		Assert.True(new ObjectiveData(Objective.Word, 0).IsComplete(level, stats));
+		Assert.False(new ObjectiveData(Objective.ColourIn, 0).IsComplete(level, stats));
+	}
 }

@@ -23,7 +23,7 @@ namespace UnityEngine
 
         public static bool HasQuit { get; private set; }
 
-        // One frame, in Unity's order: Start, Update, coroutines, LateUpdate, trigger overlaps, end-of-frame coroutines, destroys.
+        // One frame, in Unity's order: Start, Update, animation events, coroutines, LateUpdate, trigger overlaps, end-of-frame coroutines, destroys.
         public static void Step(float dt)
         {
             Time.frameCount++;
@@ -35,6 +35,7 @@ namespace UnityEngine
             Input.Latch();
             foreach (var b in behaviours.ToArray()) if (b.live && !b.started) { b.started = true; Send(b, "Start"); }
             foreach (var b in behaviours.ToArray()) if (b.live && b.started) Send(b, "Update");
+            Animator.Advance(Time.deltaTime);
             Resume(false);
             foreach (var b in behaviours.ToArray()) if (b.live && b.started) Send(b, "LateUpdate");
             Triggers();
@@ -64,6 +65,7 @@ namespace UnityEngine
             foreach (var g in roots.ToArray()) Kill(g);
             roots.Clear(); behaviours.Clear(); colliders.Clear(); cameras.Clear(); coroutines.Clear(); doomed.Clear(); later.Clear();
             touching.Clear();
+            Animator.playing.Clear();
             Resources.assets.Clear();
             Time.frameCount = 0;
             Time.time = Time.deltaTime = Time.unscaledDeltaTime = Time.realtimeSinceStartup = 0f;

@@ -1,0 +1,128 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The calendar's tests need the NTP server: chrony on the port of assets/remote-settings.json (.ci/chrony.sh start).</summary>
+public class RewardTests
+{
+	/// <summary>A returning player's boot to the main menu; the save may be set first (the game's own keys).</summary>
+	static Start Returning(Action save = null)
+	{
+		var start = new Start();
+		PlayerPrefs.SetInt("TutorialShown", 1);
+		PlayerPrefs.SetInt("PlayerTrackingConsent", 1);
+		save?.Invoke();
+		start.Host.Boot();
+		start.Run("wait 8");
+		return start;
+	}
+
+	/// <summary>A calendar save: the next day to pay, and the last claim yesterday (server day).</summary>
+	static void ClaimedYesterday(int day)
+	{
+		PlayerPrefs.SetInt("CalendarRewardDay", day);
+		PlayerPrefs.SetString("CalendarRewardPreviousTime", DateTime.UtcNow.Date.AddDays(-1).ToBinary().ToString());
+	}
+
+	static CalendarReward Calendar => SceneBuilder.Get<CalendarReward>(MenuManager.Instance, "calendarReward");
+
+	[Fact]
+	public void DailyBombPaysOnceAndItsFuseBurnsOnAcrossARestart()
+	{
+		using var start = Returning();
+		int coins = UserDetails.playerdetails.Currency;
+		Assert.Contains("DailyRewardTimerText: CLAIM!", start.Run("show"));
+		start.Run("click CalendarCloseButton", "click DailyRewardButton", "click DailyRewardBomb", "wait 5", "click DailyRewardPlayButton");
+		Assert.InRange(UserDetails.playerdetails.Currency - coins, 25, 100);
+		Assert.InRange(UserDetails.playerdetails.energyRefillTime - DateTime.UtcNow, TimeSpan.FromHours(3.9), TimeSpan.FromHours(4));
+		Assert.Matches("DailyRewardTimerText: 03:5", start.Run("show"));
+		coins = UserDetails.playerdetails.Currency;
+		Assert.DoesNotContain("DailyRewardBomb", start.Run("click DailyRewardButton", "show"));
+		start.Run("quit");
+		start.Host.Boot();
+		Assert.Matches("DailyRewardTimerText: 03:5", start.Run("wait 8", "show"));
+		Assert.Equal(coins, UserDetails.playerdetails.Currency);
+		Assert.True(!start.Log.Contains("Exception"), start.Log);
+	}
+
+	[Fact]
+	public void CalendarPaysDayOneByTheServersTimeThenShowsTheWait()
+	{
+		using var start = Returning();
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click CalendarClaimButton", "wait 4");
+		Assert.Equal(coins + 50, UserDetails.playerdetails.Currency);
+		string shown = start.Run("show", "click CalendarClaimButton");
+		Assert.Contains("CalendarTimerText: NEXT REWARD IN", shown);
+		Assert.Contains("no button CalendarClaimButton on screen", shown);
+		Assert.Equal(1, PlayerPrefs.GetInt("CalendarRewardDay"));
+		Assert.True(!start.Log.Contains("Exception"), start.Log);
+	}
+
+	[Fact]
+	public void DailyBombButtonIsReadyOnlyPastTheRefillTimeAndItsFuseBurnsByFifths()
+	{
+		using var start = Returning();
+		var details = UserDetails.playerdetails;
+		var button = UnityEngine.Object.FindObjectOfType<DailyRewardButton>();
+		details.energyRefillTime = DateTime.UtcNow.AddHours(3);
+		start.Host.Frames(1);
+		Assert.False(UserDetails.Instance.ClaimReward());
+		Assert.True(button.Flame[1].enabled && !button.Fuse[0].enabled && button.Fuse[1].enabled && !button.Flame[0].enabled);
+		details.energyRefillTime = DateTime.UtcNow.AddMinutes(-1);
+		start.Host.Frames(1);
+		Assert.True(button.Flame[4].enabled && !button.Fuse[0].enabled && !button.Flame[1].enabled);
+		Assert.True(UserDetails.Instance.ClaimReward());
+		Assert.InRange(details.energyRefillTime - DateTime.UtcNow, TimeSpan.FromHours(3.9), TimeSpan.FromHours(4));
+	}
+
+	[Fact]
+	public void CalendarPaysTheNextDayOnlyOnceTheServersDayHasTurned()
+	{
+		using var start = Returning(() => ClaimedYesterday(1));
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click CalendarClaimButton", "wait 4");
+		Assert.Equal(coins + 100, UserDetails.playerdetails.Currency);
+		Calendar.Claim();
+		start.Run("wait 4");
+		Assert.Equal(coins + 100, UserDetails.playerdetails.Currency);
+		Assert.Equal(2, PlayerPrefs.GetInt("CalendarRewardDay"));
+	}
+
+	[Fact]
+	public void CharacterPrizeIsKeptToDaySevenThenTheCalendarWraps()
+	{
+		using var start = Returning(() => { ClaimedYesterday(6); PlayerPrefs.SetString("CalendarRewardCharacter", "sleepy"); });
+		var sleepy = CharacterManager.Instance.ReturnCharacterById("sleepy");
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click CalendarClaimButton", "wait 1");
+		Assert.Contains("PrizeText: Sleepy", start.Run("show"));
+		start.Run("wait 3", "quit");
+		Assert.True(sleepy.Unlocked);
+		Assert.Equal(coins, UserDetails.playerdetails.Currency);
+		Assert.Equal(7, PlayerPrefs.GetInt("CalendarRewardDay"));
+
+		// The next day the calendar wraps to day one; with Sleepy unlocked no prize character is reserved.
+		ClaimedYesterday(7);
+		start.Host.Boot();
+		start.Run("wait 8", "click CalendarClaimButton", "wait 4");
+		Assert.True(CharacterManager.Instance.ReturnCharacterById("sleepy").Unlocked);
+		Assert.Equal(coins + 50, UserDetails.playerdetails.Currency);
+		Assert.Equal(1, PlayerPrefs.GetInt("CalendarRewardDay"));
+		Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("CalendarRewardCharacter")));
+	}
+
+	[Fact]
+	public void CalendarPaysNothingWhenTheServerCannotBeReached()
+	{
+		using var start = Returning();
+		string settings = Path.Combine(Directory.CreateDirectory(start.Data).FullName, "remote-settings.json");
+		File.WriteAllText(settings, "{ \"NTPHost\": \"127.0.0.1\", \"NTPPort\": 9 }");
+		RemoteSettings.Load(settings);
+		int coins = UserDetails.playerdetails.Currency;
+		Assert.Contains("CalendarTimerText: CANNOT REACH SERVER", start.Run("click CalendarClaimButton", "wait 4", "show"));
+		Assert.Equal(coins, UserDetails.playerdetails.Currency);
+		Assert.False(PlayerPrefs.HasKey("CalendarRewardDay"));
+	}
+}
