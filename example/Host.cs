@@ -174,6 +174,7 @@ public class Host
 		Mark<Letter>('l', o => o.LevelPosition);
 		Mark<Powerup>('p', o => o.LevelPosition);
 		Mark<Bit>('b', o => o.LevelPosition);
+		Mark<Bit>('B', o => SceneBuilder.Get<System.Collections.Generic.List<Bit>>(controller, "bits").IndexOf(o) == 0 ? o.LevelPosition : -1);
 		Mark<Enemy>('E', o => o.LevelPosition);
 		Mark<Player>('P', o => o.LevelPosition);
 		var s = new StringBuilder();

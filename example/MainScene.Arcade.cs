@@ -24,9 +24,9 @@ public static partial class MainScene
 		popup.ClaimButton.name = "AchievementClaimButton";
 		Button(popup.ClaimButton, popup, "ClaimReward");
 
-		// LevelStart's second button set, shown on the first arcade round (UserDetails.TutorialActive), starts play.
+		// LevelStart's tutorial button set (UserDetails.TutorialActive: on at start-up and on the first arcade round) starts play too.
 		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
-		Button("LevelStartArcadePlayButton", Get<GameObject>(levelStart, "ButtonSet2").transform, levelStart, "PlayButton");
+		Button("LevelStartTutorialPlayButton", Get<GameObject>(levelStart, "ButtonSet2").transform, levelStart, "PlayButton");
 
 		// LevelComplete's arcade buttons and the bonus buttons.
 		var complete = Get<LevelComplete>(game, "levelComplete");
@@ -34,6 +34,21 @@ public static partial class MainScene
 		Button("ArcadeReplayButton", arcade, complete, "ReplayButton");
 		Button("ArcadeHomeButton", arcade, complete, "HomeButton");
 		Button("ArcadeCharacterButton", arcade, complete, "LevelCompleteCharacterSelect");
+		var bonus = Get<GameObject>(complete, "bonusButtons").transform;
+		Button("BonusMapButton", bonus, complete, "BackButton");
+		Button("BonusHomeButton", bonus, complete, "HomeButton");
+		var doubleCoins = Get<GameObject>(complete, "DoubleCoinsButton");
+		doubleCoins.transform.SetParent(bonus, false);
+		Button(doubleCoins, complete, "DoubleCoins");
+		Get<GameObject>(complete, "ClaimedButton").transform.SetParent(bonus, false);
 
+		// Bonus nodes count down their lock time on a text of their own.
+		var node = Get<OverworldBonusLevel>(Get<Overworld>(game, "overworld"), "bonusPrefab");
+		Get<tk2dTextMesh>(node, "timer").name = "BonusLockTimeText";
+
+		// A bonus level has no bits or fruit: their HUD rows hide while one plays.
+		var hud = Get<GameObject>(menu, "InGame");
+		foreach (var row in new Component[] { hud.GetComponentInChildren<BitCollection>(true), hud.GetComponentInChildren<FruitCollection>(true) })
+			hud.AddComponent<HideOnBonus>().ObjectToHide = row.gameObject;
 	}
 }

@@ -53,7 +53,7 @@ public class ArcadeTests
 		start.Run("click PlayButton", "wait 5");
 		Assert.Equal(MenuManager.State.PreGame_Display, MenuManager.Instance.MenuState);
 		Assert.True(UserDetails.ARCADEMODE);
-		start.Run("click LevelStartArcadePlayButton", "wait 2");
+		start.Run("click LevelStartTutorialPlayButton", "wait 2");
 		Assert.Equal(MenuManager.State.InGame_Active, MenuManager.Instance.MenuState);
 		CollectBits(start);
 		int score = UserDetails.ArcadeScore;
@@ -67,6 +67,7 @@ public class ArcadeTests
 		for (int i = 0; i < 120 && MenuManager.Instance.MenuState != MenuManager.State.LevelComplete; i++) start.Run("wait 1");
 		int final = UserDetails.ArcadeScore;
 		Assert.Contains("ArcadeHomeButton", start.Run("show"));
+		Assert.True(MusicManager.Instance.AlreadyReachedHighScore);
 		Assert.Equal(final, PlayerPrefs.GetInt("ArcadeHighscore"));
 		Assert.Equal(1, PlayerPrefs.GetInt("ArcadeHighestLevel"));
 		start.Run("click ArcadeHomeButton", "quit");
@@ -141,7 +142,7 @@ public class ArcadeTests
 		using var start = Returning(50);
 		start.Run("click PlayButton", "wait 5");
 		Assert.Contains("AchievementText: COLLECT\n0/1 COINS", start.Run("show"));
-		start.Run("click LevelStartArcadePlayButton", "wait 2");
+		start.Run("click LevelStartTutorialPlayButton", "wait 2");
 		Touch(start, LevelController.Instance.GetActiveCoins()[0]);
 		Assert.Equal("True", PlayerPrefs.GetString("NAME1Achieved"));
 		GameManager.Instance.StartFailure();

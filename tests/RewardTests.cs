@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -15,7 +16,22 @@ public class RewardTests
 		save?.Invoke();
 		start.Host.Boot();
 		start.Run("wait 8");
+		Settle(start);
 		return start;
+	}
+
+	/// <summary>Runs frames until no NTP request is pending, or done: the server answers in real time, which the frames outrun.</summary>
+	static void Settle(Start start, Func<bool> done = null)
+	{
+		done = done ?? (() => GameObject.Find("NTP.GetTime") == null);
+		for (var until = DateTime.UtcNow.AddSeconds(5); !done() && DateTime.UtcNow < until; Thread.Sleep(5)) start.Host.Frames(1);
+	}
+
+	static void Claim(Start start, Func<bool> done = null)
+	{
+		start.Run("click CalendarClaimButton");
+		Settle(start, done);
+		start.Run("wait 4");
 	}
 
 	/// <summary>A calendar save: the next day to pay, and the last claim yesterday (server day).</summary>
@@ -51,7 +67,7 @@ public class RewardTests
 	{
 		using var start = Returning();
 		int coins = UserDetails.playerdetails.Currency;
-		start.Run("click CalendarClaimButton", "wait 4");
+		Claim(start);
 		Assert.Equal(coins + 50, UserDetails.playerdetails.Currency);
 		string shown = start.Run("show", "click CalendarClaimButton");
 		Assert.Contains("CalendarTimerText: NEXT REWARD IN", shown);
@@ -82,10 +98,10 @@ public class RewardTests
 	{
 		using var start = Returning(() => ClaimedYesterday(1));
 		int coins = UserDetails.playerdetails.Currency;
-		start.Run("click CalendarClaimButton", "wait 4");
+		Claim(start);
 		Assert.Equal(coins + 100, UserDetails.playerdetails.Currency);
 		Calendar.Claim();
-		start.Run("wait 4");
+		Settle(start);
 		Assert.Equal(coins + 100, UserDetails.playerdetails.Currency);
 		Assert.Equal(2, PlayerPrefs.GetInt("CalendarRewardDay"));
 	}
@@ -93,24 +109,28 @@ public class RewardTests
 	[Fact]
 	public void CharacterPrizeIsKeptToDaySevenThenTheCalendarWraps()
 	{
-		using var start = Returning(() => { ClaimedYesterday(6); PlayerPrefs.SetString("CalendarRewardCharacter", "sleepy"); });
-		var sleepy = CharacterManager.Instance.ReturnCharacterById("sleepy");
+		// Magnet is no daily-reward character, so only keeping the reservation can pay it.
+		using var start = Returning(() => { ClaimedYesterday(6); PlayerPrefs.SetString("CalendarRewardCharacter", "magnet"); });
+		var magnet = CharacterManager.Instance.ReturnCharacterById("magnet");
 		int coins = UserDetails.playerdetails.Currency;
-		start.Run("click CalendarClaimButton", "wait 1");
-		Assert.Contains("PrizeText: Sleepy", start.Run("show"));
+		start.Run("click CalendarClaimButton");
+		Settle(start);
+		Assert.Contains("PrizeText: Magnet", start.Run("wait 1", "show"));
 		start.Run("wait 3", "quit");
-		Assert.True(sleepy.Unlocked);
+		Assert.True(magnet.Unlocked);
 		Assert.Equal(coins, UserDetails.playerdetails.Currency);
 		Assert.Equal(7, PlayerPrefs.GetInt("CalendarRewardDay"));
 
-		// The next day the calendar wraps to day one; with Sleepy unlocked no prize character is reserved.
+		// The next day the calendar wraps to day one and reserves a new prize, the daily-reward character.
 		ClaimedYesterday(7);
 		start.Host.Boot();
-		start.Run("wait 8", "click CalendarClaimButton", "wait 4");
-		Assert.True(CharacterManager.Instance.ReturnCharacterById("sleepy").Unlocked);
+		start.Run("wait 8");
+		Settle(start);
+		Claim(start);
+		Assert.True(CharacterManager.Instance.ReturnCharacterById("magnet").Unlocked);
 		Assert.Equal(coins + 50, UserDetails.playerdetails.Currency);
 		Assert.Equal(1, PlayerPrefs.GetInt("CalendarRewardDay"));
-		Assert.True(string.IsNullOrEmpty(PlayerPrefs.GetString("CalendarRewardCharacter")));
+		Assert.Equal("sleepy", PlayerPrefs.GetString("CalendarRewardCharacter"));
 	}
 
 	[Fact]
@@ -121,7 +141,8 @@ public class RewardTests
 		File.WriteAllText(settings, "{ \"NTPHost\": \"127.0.0.1\", \"NTPPort\": 9 }");
 		RemoteSettings.Load(settings);
 		int coins = UserDetails.playerdetails.Currency;
-		Assert.Contains("CalendarTimerText: CANNOT REACH SERVER", start.Run("click CalendarClaimButton", "wait 4", "show"));
+		Claim(start, () => start.Run("show").Contains("CANNOT REACH SERVER"));
+		Assert.Contains("CalendarTimerText: CANNOT REACH SERVER", start.Run("show"));
 		Assert.Equal(coins, UserDetails.playerdetails.Currency);
 		Assert.False(PlayerPrefs.HasKey("CalendarRewardDay"));
 	}
