@@ -390,8 +390,7 @@ public class LevelController : MonoBehaviour {
 
         tile.HasBeenTouched = true;
         tile.GetComponent<Renderer>().material = CurrentTheme.Random;
-        if (MusicManager.Instance != null)
-            MusicManager.Instance.PlayPaintTile();
+        MusicManager.Instance.PlayPaintTile();
 
         if (OnTilePainted != null) {
             OnTilePainted();
@@ -810,9 +809,9 @@ public class LevelController : MonoBehaviour {
             enemyPrefabs[i].gameObject.SetActive(true);
         }
 
-        // Spawn coin thief: every fifth arcade level from the fifth (ArcadeLevel 4, 9, 14...)
+        // Spawn coin thief
         if (UserDetails.ARCADEMODE 
-                && UserDetails.ArcadeLevel >= 4 && UserDetails.ArcadeLevel % 5 == 4) {
+                && UserDetails.ArcadeLevel > 4 && UserDetails.ArcadeLevel % 5 == 4) {
             coinThiefPrefab.gameObject.SetActive(false);
 
             int firstSpawnPoint = spawnPoints[spawnPoints.Length - 1];

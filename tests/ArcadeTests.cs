@@ -112,15 +112,15 @@ public class ArcadeTests
 	}
 
 	[Fact]
-	public void CoinThiefComesEveryFifthLevelAndHandsBackStolenCoinsWhenKilled()
+	public void CoinThiefComesEveryFifthLevelPastTheFifthAndHandsBackStolenCoinsWhenKilled()
 	{
 		using var start = Returning();
-		foreach (var level in new[] { 3, 5, 8 })
+		foreach (var level in new[] { 3, 4, 5, 8 })
 		{
 			Round(start, level);
 			Assert.Empty(Object.FindObjectsOfType<CoinThief>());
 		}
-		Round(start, 4);
+		Round(start, 9);
 		var thief = Assert.Single(Object.FindObjectsOfType<CoinThief>());
 		int coins = UserDetails.playerdetails.Currency;
 		var coin = LevelController.Instance.GetActiveCoins()[0];
@@ -132,7 +132,7 @@ public class ArcadeTests
 		Touch(start, thief);
 		Assert.Equal(coins + stolen, UserDetails.playerdetails.Currency);
 		Assert.Equal(stolen, GameManager.Instance.SessionStats.coinsCollected);
-		Round(start, 9);
+		Round(start, 14);
 		Assert.Single(Object.FindObjectsOfType<CoinThief>());
 	}
 

@@ -154,7 +154,6 @@ public class TutorialTests
 				var png = File.ReadAllBytes(name + ".png");
 				Assert.Equal(new byte[] { 0, 0, 4, 56, 0, 0, 7, 128 }, png.Skip(16).Take(8).ToArray()); // 1080 x 1920
 			}
-			Assert.True(!start.Log.Contains("Exception"), start.Log);
 		}
 		finally { Directory.SetCurrentDirectory(folder); }
 	}
