@@ -29,10 +29,9 @@ public static partial class MainScene
 			Fill(indicator);
 		}
 
-		// Main menu: character selection (its icon a random character), the gatcha machine and the upgrades.
+		// Main menu: character selection, the gatcha machine and the upgrades.
 		var mainMenu = Get<GameObject>(menu, "MainMenu").transform;
 		CharacterButton("CharacterSelectButton", mainMenu, "CharacterSelectButtonPressedInMenu", CharacterSelectIndicator.IndicatorLocationEnum.MainMenu);
-		Object("RandomCharacterIcon", mainMenu.Find("CharacterSelectButton")).AddComponent<CharacterSelectRandomCharacter>();
 		var gatchaButton = Button("GatchaButton", mainMenu, menu, "OpenGatcha").gameObject;
 		Flipbook(gatchaButton, "Flashing", "Nothing");
 		Set(gatchaButton.AddComponent<GatchaButton>(), "_timer", Part<tk2dTextMesh>("GatchaTimerText", gatchaButton.transform));
@@ -40,6 +39,8 @@ public static partial class MainScene
 		Get<Overworld>(game, "overworld").transform.Find("OverworldCharacterButton").gameObject.layer = 5;
 		CharacterButton("LevelCompleteCharacterButton", Get<LevelComplete>(menu, "levelComplete").transform, "InGameCharacterSelectButtonPressed", CharacterSelectIndicator.IndicatorLocationEnum.LevelComplete);
 		var strip = Get<GameObject>(menu, "CharacterSelection").GetComponentInChildren<CharacterSelectionUI>(true);
+		// Character selection: the Random slot's label shows a random character's face; a button to the gatcha machine.
+		Object("RandomCharacterIcon", strip.transform.parent).AddComponent<CharacterSelectRandomCharacter>();
 		Button("CharacterGatchaButton", strip.transform.parent, menu, "OpenGatchaInCharacterSelect");
 
 		// The gatcha screen is the machine itself (it hides itself on Awake; MenuManager shows it), held in

@@ -34,10 +34,6 @@ public class DeathOverlay : MonoBehaviour {
 		AdsHelper.OnVideoComplete += OnVideoComplete;
 	}
 
-	void OnDestroy() {
-		AdsHelper.OnVideoComplete -= OnVideoComplete;
-	}
-
 	void OnEnable() {
 
 		IAPButton.SetActive(!UserDetails.DoubleCoins);

@@ -211,7 +211,6 @@ public class LevelComplete : MonoBehaviour
     }
 
     void OnDestroy() {
-        AdsHelper.OnVideoComplete -= OnVideoComplete;
         RemoteSettings.Updated -= HandleRemoteUpdate;
     }
 

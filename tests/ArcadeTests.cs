@@ -9,8 +9,6 @@ public class ArcadeTests
 	internal static Start Returning(int coins = 300)
 	{
 		var start = new Start();
-		// A new process starts with an empty list; the host boots again in this one.
-		AchievementsManager.AchievementsList.Clear();
 		PlayerPrefs.SetInt("PlayerTrackingConsent", 1);
 		PlayerPrefs.SetInt("TutorialShown", 1);
 		PlayerPrefs.SetInt("FirstPlay", 0);

@@ -16,6 +16,11 @@ public class Start : IDisposable
 	{
 		Environment.SetEnvironmentVariable("GAME_DATA", Data);
 		Console.SetOut(log);
+		// A new process starts with the game's static state as declared.
+		AchievementsManager.AchievementsList.Clear();
+		UserDetails.TutorialActive = true;
+		UserDetails.ARCADEMODE = false;
+		UserDetails.ArcadeLevel = UserDetails.ArcadeScore = 0;
 	}
 
 	public string Log => log.ToString();
