@@ -8,15 +8,13 @@ public class ArcadeTests
 	// A returning player who has seen every tutorial, booted to the main menu.
 	internal static Start Returning(int coins = 300)
 	{
-		var start = new Start();
-		PlayerPrefs.SetInt("PlayerTrackingConsent", 1);
-		PlayerPrefs.SetInt("TutorialShown", 1);
-		PlayerPrefs.SetInt("FirstPlay", 0);
-		PlayerPrefs.SetInt("Currency", coins);
-		foreach (var t in new[] { "Fruit", "PowerupScore", "PowerupTimer", "PowerupRage", "PowerupShield", "PowerupSpeed", "Wanderer", "Seeker", "CoinThief", "FlyingEnemy" })
-			PlayerPrefs.SetInt("Tutorials/Tutorial" + t, 1);
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton");
+		var start = Start.Returning(() =>
+		{
+			PlayerPrefs.SetInt("Currency", coins);
+			foreach (var t in new[] { "Fruit", "PowerupScore", "PowerupTimer", "PowerupRage", "PowerupShield", "PowerupSpeed", "Wanderer", "Seeker", "CoinThief", "FlyingEnemy" })
+				PlayerPrefs.SetInt("Tutorials/Tutorial" + t, 1);
+		});
+		start.Run("click CalendarCloseButton");
 		return start;
 	}
 

@@ -9,13 +9,12 @@ public class BonusTests
 	// A returning player past the given level, on the overworld; the first bonus node's lock time may be saved.
 	static Start Overworld(int highestLevel, TimeSpan? lockLeft = null)
 	{
-		var start = new Start();
-		foreach (var key in new[] { "PlayerTrackingConsent", "TutorialShown" }) PlayerPrefs.SetInt(key, 1);
-		PlayerPrefs.SetInt("FirstPlay", 0);
-		PlayerPrefs.SetInt("HighestLevel", highestLevel);
-		if (lockLeft != null) PlayerPrefs.SetString("BonusLevelTime-0", DateTime.UtcNow.Add(lockLeft.Value).ToBinary().ToString());
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton", "click QuestButton", "wait 2");
+		var start = Start.Returning(() =>
+		{
+			PlayerPrefs.SetInt("HighestLevel", highestLevel);
+			if (lockLeft != null) PlayerPrefs.SetString("BonusLevelTime-0", DateTime.UtcNow.Add(lockLeft.Value).ToBinary().ToString());
+		});
+		start.Run("click CalendarCloseButton", "click QuestButton", "wait 2");
 		return start;
 	}
 

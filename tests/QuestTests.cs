@@ -16,15 +16,15 @@ public class QuestTests
 	// A returning player who has seen the tutorials and reached the level, on its goals from the overworld.
 	static Start OnLevel(int level, int coins = 300, string character = null)
 	{
-		var start = new Start();
-		foreach (var key in new[] { "PlayerTrackingConsent", "TutorialShown" }.Concat(new[] { "Fruit", "Letters", "Painting", "Teleporter", "Trigger", "PowerupScore",
-			"PowerupTimer", "PowerupRage", "PowerupShield", "PowerupSpeed", "Wanderer", "Seeker", "FlyingEnemy" }.Select(t => "Tutorials/Tutorial" + t))) PlayerPrefs.SetInt(key, 1);
-		PlayerPrefs.SetInt("FirstPlay", 0);
-		PlayerPrefs.SetInt("Currency", coins);
-		PlayerPrefs.SetInt("HighestLevel", level);
-		if (character != null) { PlayerPrefs.SetString(CharacterManager.selectedCharacterKey, character); PlayerPrefs.SetInt("CharacterUnlocked-" + character, 1); }
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton", "click QuestButton", "wait 2", "tap " + Nodes[level], "wait 1");
+		var start = Start.Returning(() =>
+		{
+			foreach (var t in new[] { "Fruit", "Letters", "Painting", "Teleporter", "Trigger", "PowerupScore",
+				"PowerupTimer", "PowerupRage", "PowerupShield", "PowerupSpeed", "Wanderer", "Seeker", "FlyingEnemy" }) PlayerPrefs.SetInt("Tutorials/Tutorial" + t, 1);
+			PlayerPrefs.SetInt("Currency", coins);
+			PlayerPrefs.SetInt("HighestLevel", level);
+			if (character != null) { PlayerPrefs.SetString(CharacterManager.selectedCharacterKey, character); PlayerPrefs.SetInt("CharacterUnlocked-" + character, 1); }
+		});
+		start.Run("click CalendarCloseButton", "click QuestButton", "wait 2", "tap " + Nodes[level], "wait 1");
 		return start;
 	}
 

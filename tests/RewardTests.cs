@@ -7,15 +7,10 @@ using Xunit;
 /// <summary>The calendar's tests need the NTP server: chrony on the port of assets/remote-settings.json (.ci/chrony.sh start).</summary>
 public class RewardTests
 {
-	/// <summary>A returning player's boot to the main menu; the save may be set first (the game's own keys).</summary>
+	/// <summary>A returning player's boot to the main menu, its calendar's first NTP answer in.</summary>
 	static Start Returning(Action save = null)
 	{
-		var start = new Start();
-		PlayerPrefs.SetInt("TutorialShown", 1);
-		PlayerPrefs.SetInt("PlayerTrackingConsent", 1);
-		save?.Invoke();
-		start.Host.Boot();
-		start.Run("wait 8");
+		var start = Start.Returning(save);
 		Settle(start);
 		return start;
 	}

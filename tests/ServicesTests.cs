@@ -10,12 +10,8 @@ public class ServicesTests
 	/// <summary>A returning player's boot to the main menu, its calendar closed; the save may be set first.</summary>
 	static Start Returning(Action save = null)
 	{
-		var start = new Start();
-		PlayerPrefs.SetInt("TutorialShown", 1);
-		PlayerPrefs.SetInt("PlayerTrackingConsent", 1);
-		save?.Invoke();
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton");
+		var start = Start.Returning(save);
+		start.Run("click CalendarCloseButton");
 		return start;
 	}
 

@@ -12,14 +12,13 @@ public class ShopTests
 	// A returning player who has seen every tutorial, on the main menu.
 	static Start Returning(int coins, Action prefs = null)
 	{
-		var start = new Start();
-		foreach (Match m in Regex.Matches(File.ReadAllText(Host.AssetPath("tutorials.json")), "\"path\": \"([^\"]+)\"")) PlayerPrefs.SetInt(m.Groups[1].Value, 1);
-		foreach (var key in new[] { "PlayerTrackingConsent", "TutorialShown" }) PlayerPrefs.SetInt(key, 1);
-		PlayerPrefs.SetInt("FirstPlay", 0);
-		PlayerPrefs.SetInt("Currency", coins);
-		prefs?.Invoke();
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton");
+		var start = Start.Returning(() =>
+		{
+			foreach (Match m in Regex.Matches(File.ReadAllText(Host.AssetPath("tutorials.json")), "\"path\": \"([^\"]+)\"")) PlayerPrefs.SetInt(m.Groups[1].Value, 1);
+			PlayerPrefs.SetInt("Currency", coins);
+			prefs?.Invoke();
+		});
+		start.Run("click CalendarCloseButton");
 		return start;
 	}
 

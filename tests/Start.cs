@@ -25,6 +25,18 @@ public class Start : IDisposable
 
 	public string Log => log.ToString();
 
+	/// <summary>A returning player (consent given, tutorial seen) booted to the main menu; the save may be set first, with the game's own keys.</summary>
+	public static Start Returning(Action save = null)
+	{
+		var start = new Start();
+		foreach (var key in new[] { "PlayerTrackingConsent", "TutorialShown" }) UnityEngine.PlayerPrefs.SetInt(key, 1);
+		UnityEngine.PlayerPrefs.SetInt("FirstPlay", 0);
+		save?.Invoke();
+		start.Host.Boot();
+		start.Run("wait 8");
+		return start;
+	}
+
 	/// <summary>Runs command lines; returns what they answered.</summary>
 	public string Run(params string[] lines)
 	{

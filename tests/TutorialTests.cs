@@ -10,12 +10,8 @@ public class TutorialTests
 	// A returning player, level 4 (index 3, with teleporters) unlocked, booted to the main menu.
 	static Start Returning()
 	{
-		var start = new Start();
-		foreach (var key in new[] { "TutorialShown", "PlayerTrackingConsent" }) PlayerPrefs.SetInt(key, 1);
-		PlayerPrefs.SetInt("FirstPlay", 0);
-		PlayerPrefs.SetInt("HighestLevel", 3);
-		start.Host.Boot();
-		start.Run("wait 8", "click CalendarCloseButton");
+		var start = Start.Returning(() => PlayerPrefs.SetInt("HighestLevel", 3));
+		start.Run("click CalendarCloseButton");
 		return start;
 	}
 
