@@ -53,10 +53,11 @@ public static partial class MainScene
 		Set(fuse, "_renderer", fuse.GetComponent<SpriteRenderer>());
 		Set(fuse, "timer", timer);
 
-		// Character selection: the strip scrolls its slots; the labels and buttons stay put.
+		// Character selection: the screen's own object holds CharacterSelectionUI, where MenuManager finds it while
+		// the screen is still hidden; it scrolls the slots it spawns under it.
 		var selection = Get<GameObject>(menu, "CharacterSelection");
 		selection.SetActive(false);
-		var strip = Object("CharacterStrip", selection.transform).AddComponent<CharacterSelectionUI>();
+		var strip = selection.AddComponent<CharacterSelectionUI>();
 		Set(strip, "spacing", 4f);
 		Set(strip, "scrollHeightPercent", 0.5f);
 		Set(strip, "scrollSpeed", 20f);

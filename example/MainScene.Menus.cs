@@ -19,7 +19,7 @@ public static partial class MainScene
 			items[i].backgroundColor = i == 0 ? Color.white : Color.black;
 			items[i].sprite = Make<tk2dSprite>("SplashLogo" + i, splash.transform);
 			items[i].text = Make<tk2dTextMesh>("SplashText" + i, splash.transform);
-			items[i].text.text = i == 0 ? "presents" : "Short Fuse";
+			items[i].text.text = i == 0 ? "presents" : "Game Title";
 		}
 		Set(splash, "items", items);
 		var consent = Get<PopUpPanel>(splash, "_consentPopup");

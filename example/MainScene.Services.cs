@@ -31,6 +31,9 @@ public static partial class MainScene
 		// Results screen: the death overlay's panels and the bonus double-coins video show with it.
 		var complete = Get<LevelComplete>(menu, "levelComplete");
 		var death = Get<DeathOverlay>(menu, "InGameDeath");
+		// The results screen sits with the menus, after the death overlay, whose video handler so runs first
+		// and sees the double-coins flag that LevelComplete's handler then clears.
+		complete.transform.SetParent(menu.transform, false);
 		foreach (var panel in new[] { death.EarnCoins, death.IAPPanel })
 		{
 			panel.transform.SetParent(complete.transform, false);

@@ -38,10 +38,10 @@ public static partial class MainScene
 		CharacterButton("OverworldCharacterButton", Get<Overworld>(game, "overworld").transform, "CharacterSelectButtonPressed", CharacterSelectIndicator.IndicatorLocationEnum.Overworld);
 		Get<Overworld>(game, "overworld").transform.Find("OverworldCharacterButton").gameObject.layer = 5;
 		CharacterButton("LevelCompleteCharacterButton", Get<LevelComplete>(menu, "levelComplete").transform, "InGameCharacterSelectButtonPressed", CharacterSelectIndicator.IndicatorLocationEnum.LevelComplete);
-		var strip = Get<GameObject>(menu, "CharacterSelection").GetComponentInChildren<CharacterSelectionUI>(true);
+		var selection = Get<GameObject>(menu, "CharacterSelection").transform;
 		// Character selection: the Random slot's label shows a random character's face; a button to the gatcha machine.
-		Object("RandomCharacterIcon", strip.transform.parent).AddComponent<CharacterSelectRandomCharacter>();
-		Button("CharacterGatchaButton", strip.transform.parent, menu, "OpenGatchaInCharacterSelect");
+		Object("RandomCharacterIcon", selection).AddComponent<CharacterSelectRandomCharacter>();
+		Button("CharacterGatchaButton", selection, menu, "OpenGatchaInCharacterSelect");
 
 		// The gatcha screen is the machine itself (it hides itself on Awake; MenuManager shows it), held in
 		// front of the main camera so the handle can be pulled on screen.

@@ -7,7 +7,10 @@ public static partial class MainScene
 	public static void Build(Transform root)
 	{
 		Make<UserDetails>("UserDetails", root);
-		Make<MusicManager>("MusicManager", root).gameObject.AddComponent<AudioSource>();
+		// The music plays on the manager's own source, the one the mute buttons find on the object.
+		var music = Object("MusicManager", root).AddComponent<MusicManager>();
+		music.MusicSource = music.MusicSrc = music.gameObject.AddComponent<AudioSource>();
+		Fill(music);
 		Make<BackButtonController>("BackButtonController", root);
 		var characters = Make<CharacterManager>("CharacterManager", root);
 		Make<AchievementsManager>("AchievementsManager", root);

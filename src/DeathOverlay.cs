@@ -25,9 +25,6 @@ public class DeathOverlay : MonoBehaviour {
 	/// </summary>
 	int NumberofAdsToShow = 3;
 
-	// Set by this overlay's own video, so a double-coins video does not pay here too.
-	bool videoQueued;
-
 	#region MonoBehaviour
 
 	void Awake() {
@@ -116,16 +113,13 @@ public class DeathOverlay : MonoBehaviour {
 			.setEaseType(GoEaseType.BackOut)
 		);
 
-		videoQueued = true;
 		AdsHelper.ShowVideo();
 	}
 
 	void OnVideoComplete(bool success) {
-		// Rewards only this overlay's own video on the level-complete screen, never a double-coins
-		// advert (LevelComplete may clear that flag before this runs).
-		bool queued = videoQueued;
-		videoQueued = false;
-		if(queued && MenuManager.Instance.MenuState == MenuManager.State.LevelComplete && !UserDetails.DoubleCoinsAdvert && success) {
+		// Rewards only on the level-complete screen, and not when the double-coins advert flag is
+		// set.
+		if(MenuManager.Instance.MenuState == MenuManager.State.LevelComplete && !UserDetails.DoubleCoinsAdvert && success) {
 			int bonus = RemoteSettings.GetInt(k_earnCoinsAmountRemoteKey, k_earnCoinsAmountDefault);
 			StartCoroutine(GiveAdvertReward(bonus));
 

@@ -547,7 +547,7 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 		if ( playpressed )
 			return;
 
-		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>( true ).OpenAtSpecificCharacter( true );
+		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>().OpenAtSpecificCharacter( true );
 		MenuState = State.Menu_CharacterSelection;
 	}
 
@@ -556,7 +556,7 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 		if ( playpressed )
 			return;
 
-		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>( true ).OpenAtSpecificCharacter( false );
+		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>().OpenAtSpecificCharacter( false );
 		MenuState = State.Menu_CharacterSelection;
 	} 
 
@@ -565,7 +565,7 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 		if ( playpressed )
 			return;
 
-		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>( true ).OpenAtSpecificCharacter( true, specificCharacter );
+		CharacterSelection.GetComponentInChildren<CharacterSelectionUI>().OpenAtSpecificCharacter( true, specificCharacter );
 		MenuState = State.Menu_CharacterSelection;
 	}
 	#endregion

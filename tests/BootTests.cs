@@ -17,7 +17,10 @@ public class BootTests
 		start.Run("wait 1");
 		Assert.Equal(MenuManager.State.PreGame_Display, MenuManager.Instance.MenuState);
 		Assert.Equal(0, GameManager.Instance.CurrentLevel);
-		Assert.Contains("P", start.Run("show"));
+		// Level 0 spawned, its floor and goals on screen.
+		var show = start.Run("show");
+		Assert.Contains("| ....... |", show);
+		Assert.Contains("Goal1: Collect 8 Jigsaw bits", show);
 		Assert.True(!start.Log.Contains("Exception"), start.Log);
 	}
 

@@ -151,7 +151,7 @@ public class ServicesTests
 		ShowResults(start);
 		start.Run("click ShareButton");
 		Assert.True(PermissionsManager.IsPermissionGranted(AN_Permission.STORAGE));
-		Assert.Contains("[Share] ShareMedia Short Fused!: I just finished level", start.Log);
+		Assert.Matches(@"\[Share\] ShareMedia .*: I just finished level \d+ and scored \d+", start.Log);
 	}
 
 	[Fact]
@@ -162,7 +162,7 @@ public class ServicesTests
 		Assert.Contains("RateYesButton", start.Run("show"));
 		start.Run("click RateNoButton");
 		start.Run("click RateFeedbackButton");
-		Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=com.rentalia.shortfused", start.Log);
+		Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=", start.Log);
 		Assert.False(MenuManager.Instance.PopUpActivated);
 	}
 

@@ -6,14 +6,12 @@ public static class AppLovin
 {
 	static string listener;
 	public static string HasUserConsent { get; private set; }
-	public static bool Muted { get; private set; }
-	public static bool BannerShown { get; private set; }
 
 	public static void SetSdkKey(string key) { Debug.Log("[AppLovin] SetSdkKey"); }
 	public static void InitializeSdk() { Debug.Log("[AppLovin] InitializeSdk"); }
 	public static void SetUnityAdListener(string gameObjectName) { Debug.Log("[AppLovin] SetUnityAdListener " + gameObjectName); listener = gameObjectName; }
 	public static void SetHasUserConsent(string consent) { Debug.Log("[AppLovin] SetHasUserConsent " + consent); HasUserConsent = consent; }
-	public static void SetMuted(string muted) { Debug.Log("[AppLovin] SetMuted " + muted); Muted = muted == "true"; }
+	public static void SetMuted(string muted) { Debug.Log("[AppLovin] SetMuted " + muted); }
 
 	public static void PreloadInterstitial(string zoneId) { Debug.Log("[AppLovin] PreloadInterstitial"); }
 	public static bool HasPreloadedInterstitial(string zoneId) { return true; }
@@ -33,8 +31,8 @@ public static class AppLovin
 	}
 
 	public static void SetAdWidth(int width) { Debug.Log("[AppLovin] SetAdWidth " + width); }
-	public static void ShowAd(float x, float y) { Debug.Log("[AppLovin] ShowAd (banner)"); BannerShown = true; Send("DISPLAYEDBANNER"); }
-	public static void HideAd() { Debug.Log("[AppLovin] HideAd (banner)"); BannerShown = false; }
+	public static void ShowAd(float x, float y) { Debug.Log("[AppLovin] ShowAd (banner)"); Send("DISPLAYEDBANNER"); }
+	public static void HideAd() { Debug.Log("[AppLovin] HideAd (banner)"); }
 
 	static void Send(params string[] events)
 	{

@@ -88,7 +88,6 @@ namespace UnityEngine
         public static void MouseMove(float x, float y) => Input.mousePosition = new Vector3(x, y, 0f);
         public static void MouseButton(int button, bool down) => Input.pending[button] = down;
         public static void KeyPress(KeyCode key) => Input.pendingKeys.Add(key);
-        public static void Touches(params Touch[] touches) => Input.pendingTouches = touches;
 
         internal static void Register(Component c)
         {

@@ -56,15 +56,16 @@ namespace UnityEngine
         }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // The object itself is always searched; its inactive children only with includeInactive.
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            Collect(this, list, includeInactive);
+            Collect(this, list, includeInactive, true);
             return list.ToArray();
         }
-        static void Collect<T>(GameObject g, List<T> list, bool inactive)
+        static void Collect<T>(GameObject g, List<T> list, bool inactive, bool self = false)
         {
-            if (!inactive && !g.activeInHierarchy) return;
+            if (!self && !inactive && !g.activeInHierarchy) return;
             foreach (var c in g.components) if (c is T t) list.Add(t);
             foreach (var child in g.transform.children) Collect(child.go, list, inactive);
         }

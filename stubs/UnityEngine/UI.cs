@@ -7,13 +7,10 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    // Listeners added at run time are not serialized, so a clone starts with none.
     [Serializable]
     public class UnityEvent
     {
         UnityAction calls;
-        public void AddListener(UnityAction call) => calls += call;
-        public void RemoveListener(UnityAction call) => calls -= call;
         public void Invoke() => calls?.Invoke();
     }
 }

@@ -7,17 +7,12 @@ public class tk2dUIItem : MonoBehaviour
 	public GameObject sendMessageTarget;
 	public string SendMessageOnClickMethodName = "";
 
-	public event Action OnDown, OnUp, OnClick, OnRelease;
-	public event Action<tk2dUIItem> OnClickUIItem;
+	public event Action OnClick;
 
 	public void SimulateClick()
 	{
-		OnDown?.Invoke();
-		OnUp?.Invoke();
 		OnClick?.Invoke();
-		OnClickUIItem?.Invoke(this);
 		if (sendMessageTarget != null && !string.IsNullOrEmpty(SendMessageOnClickMethodName)) sendMessageTarget.SendMessage(SendMessageOnClickMethodName, this);
-		OnRelease?.Invoke();
 	}
 }
 
