@@ -1,5 +1,5 @@
 // The start's host: builds a scene, runs frames at 60 a second of game time and carries out the
-// console's commands (wait, click, key, swipe, tap, drag, show, quit).
+// console's commands (wait, click, key, swipe, tap, drag, background, show, quit).
 using System;
 using System.Globalization;
 using System.IO;
@@ -74,6 +74,7 @@ public class Host
 			case "tap": Drag(F(1), F(2), F(1), F(2)); return null;
 			case "drag": Drag(F(1), F(2), F(3), F(4)); return null;
 			case "swipe": return Swipe(parts[1]);
+			case "background": EngineLoop.Pause(true); EngineLoop.Pause(false, F(1)); Frames(1); return null;
 			case "show": return Show();
 			case "quit": EngineLoop.Quit(); return "quit";
 			default: return "unknown command: " + parts[0];
@@ -139,6 +140,9 @@ public class Host
 				+ (game.CurrentLevel >= 0 && !game.IsBonusLevel && !UserDetails.ARCADEMODE ? "  stars: " + Stars(UserDetails.playerdetails.levelStars[game.CurrentLevel % game.LevelCount]) + "/3" : ""));
 			var nodes = UnityEngine.Object.FindObjectsOfType<OverworldLevel>().Where(n => n.Level < game.LevelCount).OrderBy(n => n.Level).Select(n => n.name + (n.IsUnlocked ? " " + Stars(UserDetails.playerdetails.levelStars[n.Level]) + "/3" : " locked"));
 			if (nodes.Any()) s.AppendLine("overworld: " + string.Join(", ", nodes));
+			var bonus = UnityEngine.Object.FindObjectsOfType<OverworldBonusLevel>().Where(n => n.Level < game.BonusLevelCount).OrderBy(n => n.Level)
+				.Select(n => n.name + (!n.IsUnlocked ? " locked" : n.IsAvailable ? " available" : " " + SceneBuilder.Get<tk2dTextMesh>(n, "timer").text));
+			if (bonus.Any()) s.AppendLine("bonus: " + string.Join(", ", bonus));
 		}
 		var characters = CharacterManager.Instance;
 		if (characters != null && characters.CurrentCharacter != null)

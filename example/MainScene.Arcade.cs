@@ -1,5 +1,5 @@
 // The main scene's arcade and bonus parts: the Play intro's hand and flame, the achievement popup,
-// LevelComplete's arcade and bonus buttons, the bonus nodes' lock text and HideOnBonus.
+// LevelComplete's arcade and bonus buttons and readouts, the bonus nodes' lock text and HideOnBonus.
 using UnityEngine;
 using static SceneBuilder;
 
@@ -28,12 +28,18 @@ public static partial class MainScene
 		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
 		Button("LevelStartTutorialPlayButton", Get<GameObject>(levelStart, "ButtonSet2").transform, levelStart, "PlayButton");
 
-		// LevelComplete's arcade buttons and the bonus buttons.
+		// LevelComplete's arcade and bonus results: their readouts and buttons.
 		var complete = Get<LevelComplete>(game, "levelComplete");
 		var arcade = Get<GameObject>(complete, "arcadeButtons").transform;
 		Button("ArcadeReplayButton", arcade, complete, "ReplayButton");
 		Button("ArcadeHomeButton", arcade, complete, "HomeButton");
 		Button("ArcadeCharacterButton", arcade, complete, "LevelCompleteCharacterSelect");
+		var results = Get<GameObject>(complete, "ArcadeDisplay").transform;
+		Readout("ArcadeScoreText", results, ScoreDisplay.ScoreTypeEnum.Panel_Arcade_Score);
+		Readout("ArcadeLevelText", results, ScoreDisplay.ScoreTypeEnum.Panel_Arcade_Level);
+		Readout("ArcadeHighScoreText", results, ScoreDisplay.ScoreTypeEnum.Panel_Arcade_HighScore);
+		Readout("ArcadeHighestLevelText", results, ScoreDisplay.ScoreTypeEnum.Panel_Arcade_Highest_Level);
+		Readout("BonusCoinsText", Get<GameObject>(complete, "BonusDisplay").transform, ScoreDisplay.ScoreTypeEnum.Bonus_Coins);
 		var bonus = Get<GameObject>(complete, "bonusButtons").transform;
 		Button("BonusMapButton", bonus, complete, "BackButton");
 		Button("BonusHomeButton", bonus, complete, "HomeButton");

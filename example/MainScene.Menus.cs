@@ -40,6 +40,16 @@ public static partial class MainScene
 		Button("TermsButton", main, menu, "TermsofServiceButton");
 		Button("PrivacyButton", main, menu, "PrivacyPolicyButton");
 		Button("FeedbackButton", main, menu, "FeedbackButton");
+		// The player's numbers; the coin count pulses when it changes.
+		var coins = Readout("MenuCoinsText", main, ScoreDisplay.ScoreTypeEnum.Menu_Coins).gameObject.AddComponent<ScorePulse>();
+		coins.ScoreToScale = coins.transform;
+		Fill(coins);
+		Readout("MenuHighScoreText", main, ScoreDisplay.ScoreTypeEnum.Menu_Highscore);
+		Readout("MenuHighestLevelText", main, ScoreDisplay.ScoreTypeEnum.Menu_HighestLevel);
+		Readout("MenuUnlocksText", main, ScoreDisplay.ScoreTypeEnum.Menu_Unlocks);
+		Readout("MenuStarsText", main, ScoreDisplay.ScoreTypeEnum.Menu_TotalStars);
+		Readout("MenuArcadeScoreText", main, ScoreDisplay.ScoreTypeEnum.Menu_Arcade_Score);
+		Readout("MenuArcadeLevelText", main, ScoreDisplay.ScoreTypeEnum.Menu_Arcade_Level);
 		foreach (var isMusic in new[] { true, false })
 		{
 			var toggle = Make<ToggleMuteButton>(isMusic ? "MusicButton" : "SoundButton", main);

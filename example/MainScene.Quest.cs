@@ -12,14 +12,6 @@ public static partial class MainScene
 		tk2dSprite[] Sprites(string name, Transform parent, int count) { return Enumerable.Range(1, count).Select(i => Make<tk2dSprite>(name + i, parent)).ToArray(); }
 		tk2dTextMesh[] Texts(string name, Transform parent, int count) { return Enumerable.Range(1, count).Select(i => Make<tk2dTextMesh>(name + i, parent)).ToArray(); }
 		void Drop(Component stray, Component kept) { if (stray != kept) { stray.gameObject.SetActive(false); UnityEngine.Object.Destroy(stray.gameObject); } }
-		ScoreDisplay Readout(string name, Transform parent, ScoreDisplay.ScoreTypeEnum type)
-		{
-			var text = Make<tk2dTextMesh>(name, parent);
-			var readout = text.gameObject.AddComponent<ScoreDisplay>();
-			Set(readout, "ScoreType", type);
-			Set(readout, "score", text);
-			return readout;
-		}
 
 		// The game start popup shows LevelStart; LevelStart and LevelComplete close or open that one popup.
 		var levelStart = Get<LevelStart>(menu, "LevelStartPanel");
@@ -113,5 +105,17 @@ public static partial class MainScene
 		puzzle.transform.SetParent(quest, false);
 		Set(puzzle, "_puzzlePieces", Enumerable.Range(1, 8).Select(i => Object("Piece" + i, puzzle.transform).transform).ToArray());
 		Set(puzzle, "_puzzlePieceTargets", Enumerable.Range(1, 8).Select(i => Object("PieceTarget" + i, puzzle.transform).transform).ToArray());
+		Readout("ResultScoreText", quest, ScoreDisplay.ScoreTypeEnum.Menu_Score);
+		Readout("ResultHighScoreText", quest, ScoreDisplay.ScoreTypeEnum.Menu_Panel_Highscore);
+	}
+
+	/// <summary>A text that ScoreDisplay keeps on one of the game's numbers.</summary>
+	static ScoreDisplay Readout(string name, Transform parent, ScoreDisplay.ScoreTypeEnum type)
+	{
+		var text = Make<tk2dTextMesh>(name, parent);
+		var readout = text.gameObject.AddComponent<ScoreDisplay>();
+		Set(readout, "ScoreType", type);
+		Set(readout, "score", text);
+		return readout;
 	}
 }

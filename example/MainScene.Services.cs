@@ -24,7 +24,9 @@ public static partial class MainScene
 		Price(boost.IAPButton.transform, IAPManager.k_doubleCoins);
 		boost.IAPPurchased.SetActive(false);
 		Price(Button("BuyCoinsButton", shopPanel, menu, "PurchaseCoins").transform, IAPManager.k_purchaseCoins);
-		Price(Button("BoomBankButton", shopPanel, menu, "PurchaseBoomBank").transform, IAPManager.k_boomBank);
+		var boomBank = Button("BoomBankButton", shopPanel, menu, "PurchaseBoomBank").transform;
+		Price(boomBank, IAPManager.k_boomBank);
+		Readout("PiggyBankCoinsText", boomBank, ScoreDisplay.ScoreTypeEnum.Piggy_Bank_Coins);
 		Button("RestoreButton", shopPanel, menu, "RestorePurchasesPressed");
 		Button("ShopDailyRewardsButton", shopPanel, menu, "DailyRewardsPressed");
 

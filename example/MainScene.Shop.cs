@@ -83,6 +83,7 @@ public static partial class MainScene
 		Fill(fruitUI);
 		Set(machine, "gatchaFruitUI", fruitUI);
 		Button("GatchaCloseButton", screen.transform, machine, "AttemptClose");
+		Readout("GatchaTokensText", screen.transform, ScoreDisplay.ScoreTypeEnum.GatchaTokens);
 		Fill(machine);
 		Set(menu, "gatchaScreen", screen);
 

@@ -308,8 +308,8 @@ public class Overworld : MonoBehaviour
                     var level = hit.transform.GetComponent<OverworldLevel>();
                     if (level)
                     {
-                        var data = gameManager.Levels[level.Level];
-                        if (data.RequiresCharacter)
+                        var data = level.Level < gameManager.LevelCount ? gameManager.Levels[level.Level] : null;
+                        if (data != null && data.RequiresCharacter)
                         {
                             // Tapping a character level with another character active opens
                             // character select for the one it needs, whether or not the level is

@@ -62,13 +62,17 @@ public class ArcadeTests
 		Assert.Equal("GO!", SceneBuilder.Get<TextCycle>(GameManager.Instance, "getReadyText").Strings[0]);
 		for (int i = 0; i < 120 && MenuManager.Instance.MenuState != MenuManager.State.LevelComplete; i++) start.Run("wait 1");
 		int final = UserDetails.ArcadeScore;
-		Assert.Contains("ArcadeHomeButton", start.Run("show"));
+		var results = start.Run("show");
+		Assert.Contains("ArcadeHomeButton", results);
+		Assert.Contains("ArcadeScoreText: You Scored " + final + " | ArcadeLevelText: You Reached LEVEL 2", results);
 		Assert.True(MusicManager.Instance.AlreadyReachedHighScore);
 		Assert.Equal(final, PlayerPrefs.GetInt("ArcadeHighscore"));
 		Assert.Equal(1, PlayerPrefs.GetInt("ArcadeHighestLevel"));
 		start.Run("click ArcadeHomeButton", "quit");
 		start.Host.Boot();
+		start.Run("wait 8");
 		Assert.Equal(final, UserDetails.playerdetails.ArcadeHighscore);
+		Assert.Contains("MenuArcadeScoreText: ARCADE HIGH SCORE " + final + " | MenuArcadeLevelText: ARCADE HIGHEST LEVEL 1", start.Run("show"));
 		Assert.True(!start.Log.Contains("Exception"), start.Log);
 	}
 

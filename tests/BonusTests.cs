@@ -53,10 +53,11 @@ public class BonusTests
 		Assert.True(collected >= 3);
 		Assert.Contains("BonusMapButton", shown);
 		Assert.Contains("CoinsText: " + collected, shown);
+		Assert.Contains("BonusCoinsText: " + UserDetails.playerdetails.Currency, shown);
 		Assert.Equal(wallet + collected, UserDetails.playerdetails.Currency);
 		start.Run("click BonusMapButton", "wait 2");
 		Assert.False(Node.IsAvailable);
-		Assert.Contains("BonusLockTimeText: 23:59", start.Run("show"));
+		Assert.Contains("bonus: BonusLevel-1 23:59, BonusLevel-2 locked", start.Run("show"));
 		Tap(start, Node);
 		Assert.Equal(State.Overworld, MenuManager.Instance.MenuState);
 		start.Run("quit");

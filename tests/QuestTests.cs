@@ -73,6 +73,11 @@ public class QuestTests
 		start.Run("click LevelStartBackButton", "wait 2", "tap " + Nodes[1], "wait 1");
 		Assert.Equal(State.Overworld, MenuManager.Instance.MenuState);
 		Assert.Equal(-1, GameManager.Instance.CurrentLevel);
+		// A greyed "coming soon" node past the last level is refused too, and the next tap still opens a level.
+		var camera = Get<Camera>(GameManager.Instance.ReturnOverworld(), "camera");
+		var greyed = camera.WorldToScreenPoint(UnityEngine.Object.FindObjectsOfType<OverworldLevel>().Single(n => n.Level == GameManager.Instance.LevelCount).transform.position);
+		start.Run(FormattableString.Invariant($"tap {greyed.x:0} {greyed.y:0}"), "wait 1");
+		Assert.Equal(State.Overworld, MenuManager.Instance.MenuState);
 		start.Run("tap " + Nodes[0], "wait 1", "click LevelStartMenuButton");
 		Assert.Equal(State.Menu_Main, MenuManager.Instance.MenuState);
 		start.Run("click QuestButton", "click OverworldMenuButton");
@@ -96,7 +101,10 @@ public class QuestTests
 		Assert.Equal(stars, UserDetails.playerdetails.levelStars[0]);
 		Assert.Equal(1, PlayerPrefs.GetInt("HighestLevel"));
 		Assert.Equal(stats.score, PlayerPrefs.GetInt("levelScores-0"));
-		start.Run("click HomeButton", "click QuestButton", "wait 2");
+		Assert.Contains("ResultScoreText: SCORE " + stats.score + " | ResultHighScoreText: HIGH SCORE " + stats.score, start.Run("show"));
+		start.Run("click HomeButton");
+		Assert.Contains("MenuHighScoreText: HIGH SCORE " + stats.score + " | MenuHighestLevelText: HIGHEST LEVEL 1 | MenuUnlocksText: 1/8 | MenuStarsText: " + (stars == 7 ? 3 : 2), start.Run("show"));
+		start.Run("click QuestButton", "wait 2");
 		var nodes = UnityEngine.Object.FindObjectsOfType<OverworldLevel>();
 		Assert.Equal(stars == 7 ? 3 : 2, Get<tk2dSprite[]>(nodes.First(n => n.name == "Level-1"), "stars").Count(s => s.CurrentSprite.name == "Star_Icon"));
 		Assert.True(nodes.First(n => n.name == "Level-2").IsUnlocked);
@@ -167,6 +175,23 @@ public class QuestTests
 		Assert.Equal(State.LevelComplete, MenuManager.Instance.MenuState);
 		Assert.True(GameManager.Instance.SessionStats.UserQuit);
 		Assert.Contains("Reason=quit", start.Log);
+		NoExceptions(start);
+	}
+
+	[Fact]
+	public void LeavingTheAppPausesTheRoundWithItsGoalsAndSavesTheProgress()
+	{
+		using var start = Playing(0);
+		start.Run("key UpArrow", "wait 1");
+		Touch(start, LevelController.Instance.GetActiveCoins()[0]);
+		Assert.NotEqual(UserDetails.playerdetails.Currency, PlayerPrefs.GetInt("Currency"));
+		start.Run("background 30");
+		float time = GameManager.Instance.levelTimer.GameTimer;
+		start.Run("wait 2");
+		Assert.True(MenuManager.Instance.GamePaused);
+		Assert.Equal(time, GameManager.Instance.levelTimer.GameTimer);
+		Assert.Contains("PauseGoal2: Collect 5 Coins", start.Run("show"));
+		Assert.Equal(UserDetails.playerdetails.Currency, PlayerPrefs.GetInt("Currency"));
 		NoExceptions(start);
 	}
 

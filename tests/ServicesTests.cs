@@ -101,7 +101,7 @@ public class ServicesTests
 		using var start = Returning(() => PlayerPrefs.SetInt("PiggyBank", 400));
 		int coins = Coins;
 		start.Run("click ShopButton");
-		Assert.Contains("BuyCoinsButtonPrice: $1.99 | BoomBankButtonPrice: $2.99", start.Run("show").Replace("ShopDoubleCoinsButtonPrice: $3.99 | ", ""));
+		Assert.Contains("BuyCoinsButtonPrice: $1.99 | BoomBankButtonPrice: $2.99 | PiggyBankCoinsText: 400", start.Run("show").Replace("ShopDoubleCoinsButtonPrice: $3.99 | ", ""));
 		start.Run("click BuyCoinsButton", "click BoomBankButton", "click ShopDoubleCoinsButton", "click RestoreButton", "click BuyCoinsButton", "wait 2");
 		Assert.Equal(2, Regex.Matches(start.Log, "Purchase TwoThousandCoins: unpaid").Count);
 		Assert.Contains("Purchase BoomBank: unpaid", start.Log);

@@ -54,8 +54,10 @@ namespace UnityEngine
             PlayerPrefs.Save();
         }
 
-        public static void Pause(bool paused)
+        // The app loses focus, or comes back after secondsAway in the background, where no frame ran but the real-time clock went on.
+        public static void Pause(bool paused, float secondsAway = 0f)
         {
+            if (!paused) Time.realtimeSinceStartup += secondsAway;
             foreach (var b in behaviours.ToArray()) if (!b.destroyed && b.go.activeInHierarchy) Send(b, "OnApplicationPause", paused);
         }
 
