@@ -26,5 +26,6 @@ public static partial class MainScene
 		BuildShop(menu, game);
 		BuildSettings(menu);
 		BuildArcade(menu, game);
+		BuildScreens(menu, game);
 	}
 }

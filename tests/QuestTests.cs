@@ -75,7 +75,7 @@ public class QuestTests
 		Assert.Equal(-1, GameManager.Instance.CurrentLevel);
 		start.Run("tap " + Nodes[0], "wait 1", "click LevelStartMenuButton");
 		Assert.Equal(State.Menu_Main, MenuManager.Instance.MenuState);
-		start.Run("click QuestButton", "click OverworldMenuButton");
+		start.Run("click QuestButton", "wait 1", "click OverworldMenuButton");
 		Assert.Equal(State.Menu_Main, MenuManager.Instance.MenuState);
 		NoExceptions(start);
 	}
