@@ -80,7 +80,7 @@ public class QuestTests
 		Assert.Equal(State.Overworld, MenuManager.Instance.MenuState);
 		start.Run("tap " + Nodes[0], "wait 1", "click LevelStartMenuButton");
 		Assert.Equal(State.Menu_Main, MenuManager.Instance.MenuState);
-		start.Run("click QuestButton", "click OverworldMenuButton");
+		start.Run("click QuestButton", "wait 1", "click OverworldMenuButton");
 		Assert.Equal(State.Menu_Main, MenuManager.Instance.MenuState);
 		NoExceptions(start);
 	}
