@@ -40,10 +40,11 @@ public static partial class MainScene
 		Button("TermsButton", main, menu, "TermsofServiceButton");
 		Button("PrivacyButton", main, menu, "PrivacyPolicyButton");
 		Button("FeedbackButton", main, menu, "FeedbackButton");
-		// The player's numbers; the coin count pulses when it changes.
+		// The player's numbers; the coin count pulses when it changes and pulls in the coin effect's particles.
 		var coins = Readout("MenuCoinsText", main, ScoreDisplay.ScoreTypeEnum.Menu_Coins).gameObject.AddComponent<ScorePulse>();
 		coins.ScoreToScale = coins.transform;
 		Fill(coins);
+		coins.gameObject.AddComponent<ParticleAttractor>();
 		Readout("MenuHighScoreText", main, ScoreDisplay.ScoreTypeEnum.Menu_Highscore);
 		Readout("MenuHighestLevelText", main, ScoreDisplay.ScoreTypeEnum.Menu_HighestLevel);
 		Readout("MenuUnlocksText", main, ScoreDisplay.ScoreTypeEnum.Menu_Unlocks);
