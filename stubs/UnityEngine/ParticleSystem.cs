@@ -5,7 +5,7 @@ namespace UnityEngine
     {
         float duration = 5f, lifetime = 5f;
         [System.NonSerialized] float started = -1f, stopped = -1f;
-        bool loop = true, playOnAwake = true;
+        bool loop = true;
         int maxParticles = 1000;
         MinMaxGradient startColor = Color.white;
         [System.NonSerialized] Particle[] particles = new Particle[0];
@@ -31,7 +31,7 @@ namespace UnityEngine
             foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p.isPlaying) p.stopped = Time.time;
         }
 
-        internal override void Wake() { if (playOnAwake) Play(false); }
+        internal override void Wake() { Play(false); }
 
         public int GetParticles(Particle[] buffer)
         {
@@ -67,7 +67,6 @@ namespace UnityEngine
             public float duration { get => system.duration; set => system.duration = value; }
             public float startLifetime { get => system.lifetime; set => system.lifetime = value; }
             public bool loop { get => system.loop; set => system.loop = value; }
-            public bool playOnAwake { get => system.playOnAwake; set => system.playOnAwake = value; }
         }
     }
 }

@@ -23,17 +23,11 @@ public class tk2dSpriteAnimator : MonoBehaviour
 {
 	public tk2dSpriteAnimation Library = new tk2dSpriteAnimation();
 	public int DefaultClipId;
-	public bool playAutomatically;
 
 	float _time;
 	public tk2dSpriteAnimationClip CurrentClip { get; private set; }
 	public bool Playing { get; private set; }
 	public tk2dBaseSprite Sprite => GetComponent<tk2dBaseSprite>();
-
-	void Start()
-	{
-		if (playAutomatically) Play();
-	}
 
 	public tk2dSpriteAnimationClip GetClipByName(string name) => Array.Find(Library.clips, c => c.name == name);
 
