@@ -301,7 +301,7 @@ public class CharacterSelectionUI : MonoBehaviour
 
 		// Eases the strip toward -scroll with unscaled time so it keeps moving while the game is
 		// paused.
-		transform.localPosition = Vector3.Lerp(transform.position, Vector3.left * scroll, Time.unscaledDeltaTime / 0.1f);
+		transform.localPosition = Vector3.Lerp(transform.localPosition, Vector3.left * scroll, Time.unscaledDeltaTime / 0.1f);
 	}
 
 	/// <summary>
@@ -526,19 +526,19 @@ public class CharacterSelectionUI : MonoBehaviour
 				{
 					instance.IsSelected = true;
 					scroll = counter * spacing;
-					transform.position = Vector3.left * scroll;
+					transform.localPosition = Vector3.left * scroll;
 				}
 				else if (UserDetails.playerdetails.totalStars >= instance.Character.Price && instance.Character.PriceIsStars && !instance.Character.Unlocked)
 				{
 					instance.IsSelected = true;
 					scroll = counter * spacing;
-					transform.position = Vector3.left * scroll;
+					transform.localPosition = Vector3.left * scroll;
 				}
 				else if (instance.Character == characterManager.CurrentCharacter && openAtSelectedCharacter == null)
 				{
 					instance.IsSelected = true;
 					scroll = counter * spacing;
-					transform.position = Vector3.left * scroll;
+					transform.localPosition = Vector3.left * scroll;
 				}
 			}
 			instance.UpdateSprite();
