@@ -326,8 +326,6 @@ public class CharacterSelectionUI : MonoBehaviour
 				{
 					audioScrollSource.PlayOneShot(audioScroll);
 				}
-
-				break;
 			}
 		}
 		CharacterSelectionCharacter instance = instances[index];
