@@ -36,9 +36,11 @@ public class GatchaFruitUI : MonoBehaviour {
 		Fruit.eFruitType[] fruitTypes = (Fruit.eFruitType[])System.Enum.GetValues(typeof(Fruit.eFruitType));
 		for (int i = 0; i < fruits.Length; ++i) {
 			fruits [i].gameObject.SetActive (i < fruitTypes.Length);
-			// Slot i shows the i-th enum value. Slots from fruitCollected on get the flag. There
-			// are fewer enum values than slots, so the index runs past fruitTypes.
-			Fruit.SetFruitSprite (fruits [i], fruitTypes[i], i >= numberOfFruitCollected);
+			// Slot i shows the i-th enum value. Slots from fruitCollected on get the flag. Slots
+			// past the last enum value stay hidden and keep their sprite.
+			if (i < fruitTypes.Length) {
+				Fruit.SetFruitSprite (fruits [i], fruitTypes[i], i >= numberOfFruitCollected);
+			}
 			fruits[i].transform.localScale = Vector3.one;
 		}
 	}
