@@ -44,7 +44,10 @@ public class GatchaButton : MonoBehaviour {
 	void Update()
 	{
 		
-		// Reads playerdetails with no null check, unlike RefreshGatchaButton.
+		// Waits for playerdetails, as RefreshGatchaButton does.
+		if (UserDetails.playerdetails == null)
+			return;
+
 		DateTime endTime = UserDetails.playerdetails.freeFruitGatchaTime;
 		DateTime now = DateTime.UtcNow;		
 
