@@ -36,6 +36,11 @@ public class GatchaButton : MonoBehaviour {
 		MenuManager.OnCoinsBought += RefreshGatchaButton;		
 	}
 
+	void OnDestroy()
+	{
+		MenuManager.OnCoinsBought -= RefreshGatchaButton;
+	}
+
 	void OnEnable()
 	{
 		RefreshGatchaButton ();
