@@ -84,6 +84,7 @@ public class GatchaMachine : MonoBehaviour
 
 
 	CharacterManager.Character characterToUnlock;
+	Action coinsBoughtHandler;
 
 	public void AttemptClose()
 	{
@@ -383,9 +384,8 @@ public class GatchaMachine : MonoBehaviour
 
 		handleCollider = plunger.GetComponent<Collider> ();
 
-		// This anonymous handler can never be removed, so it stays registered after this object is
-		// destroyed.
-		MenuManager.OnCoinsBought += delegate() {
+		// The handler is kept so that OnDestroy can remove it.
+		MenuManager.OnCoinsBought += coinsBoughtHandler = delegate() {
 			if(!gatchaInProgress)
 				ResetGatcha();
 		};
@@ -395,6 +395,11 @@ public class GatchaMachine : MonoBehaviour
 		// Starts hidden. OnEnable runs the full reset and shows the banner each time the machine
 		// is opened.
 		gameObject.SetActive (false);
+	}
+
+	void OnDestroy()
+	{
+		MenuManager.OnCoinsBought -= coinsBoughtHandler;
 	}
 
 	void OnEnable()
