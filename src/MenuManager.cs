@@ -617,7 +617,8 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 		}
 		else
 		{
-			TertiaryAudioSource.PlayOneShot( ShieldBuySuccessful );
+			if( UserDetails.AudioOn )
+				TertiaryAudioSource.PlayOneShot( ShieldBuySuccessful );
 			UserDetails.Instance.RemoveCoins( detonatorPowerupCost );
 			UserDetails.playerdetails.amountOfDetonators += numberOfDetonatorsToBuy;
 			return;
