@@ -55,13 +55,6 @@ public class PowerupUpgradeWidget : MonoBehaviour
 		int price = GetLevelPrice(powerupLevel);
 		bool canAfford = price <= playerCurrency;
 		bool atMaxLevel = powerupLevel >= 5;
-		// When the player cannot afford the upgrade, this adds a second negative sound on top of
-		// the one below.
-		if (!canAfford && UserDetails.AudioOn)
-		{
-			MusicManager.Instance.PlayUISound(MusicManager.eUISound.Negative);
-		}
-
 		if (atMaxLevel || !canAfford)
 		{
 			MusicManager.Instance.PlayUISound(MusicManager.eUISound.Negative);
