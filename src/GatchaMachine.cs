@@ -454,8 +454,10 @@ public class GatchaMachine : MonoBehaviour
 	void OnApplicationQuit()
 	{
 		// A rolled but unredeemed prize is granted and saved on quit, so the paid roll is not
-		// lost.
+		// lost; one not yet drawn is drawn first.
 		if (gatchaInProgress && !redeemed) {
+			if (currentPrize.type == GatchaHelper.ePrizeType.None)
+				GeneratePrize ();
 			switch (currentPrize.type) {
 			case GatchaHelper.ePrizeType.Character:
 				characterToUnlock.Unlocked = true;

@@ -127,6 +127,18 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void QuittingBeforeThePrizeComesOutStillGrantsThePaidRoll()
+	{
+		using var start = Returning(300);
+		int detonators = UserDetails.playerdetails.amountOfDetonators, unlocked = Characters.UnlockedCount;
+		start.Run("click GatchaButton", "drag 540 640 540 200", "wait 0.5");
+		Assert.Equal(0, UserDetails.playerdetails.Currency);
+		Restart(start);
+		Assert.True(UserDetails.playerdetails.Currency > 0 || UserDetails.playerdetails.amountOfDetonators > detonators || Characters.UnlockedCount > unlocked);
+		Assert.True(!start.Log.Contains("Exception"), start.Log);
+	}
+
+	[Fact]
 	public void WithoutCoinsTheMachineRefusesUntilEightFruitGiveAFreeRoll()
 	{
 		using var start = Returning(299, () => PlayerPrefs.SetInt("FruitCollected", 7));
