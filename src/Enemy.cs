@@ -132,6 +132,10 @@ public class Enemy : MonoBehaviour, ILevelPosition
 
     private void OnSpawnComplete(AbstractGoTween tween)
     {
+        // A kill during the grow-in keeps the collider off and reports no spawn.
+        if (IsDead)
+            return;
+
         Collider.enabled = true;
 
         if (OnEnemySpawned != null)
@@ -340,6 +344,7 @@ public class Enemy : MonoBehaviour, ILevelPosition
     protected virtual void OnDestroy()
     {
         Go.killAllTweensWithTarget(sprite.transform);
+        Go.killAllTweensWithTarget(eyes.transform);
         Go.killAllTweensWithTarget(shadow.transform);
 
         GameManager.OnRoundBegin -= OnRoundBegin;

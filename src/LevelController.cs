@@ -227,6 +227,7 @@ public class LevelController : MonoBehaviour {
                 }
             }
         }
+        powerups.Clear();
         Collectable.OnCollectableDespawn += OnCollectableDespawn;
         if (PowerUpSpawning != null) {
             StopCoroutine(PowerUpSpawning);

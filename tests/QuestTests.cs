@@ -278,6 +278,23 @@ public class QuestTests
 	}
 
 	[Fact]
+	public void ADetonatorLeavesEnemiesDyingMidDropHarmlessAndThenPlacesTheNextPowerup()
+	{
+		using var start = Playing(2);
+		UserDetails.playerdetails.amountOfDetonators = 1;
+		start.Run("key UpArrow", "wait 0.5");
+		Touch(start, UnityEngine.Object.FindObjectOfType<Enemy>());
+		// The continue drops the enemies in again; the detonator goes off while one is still dropping.
+		start.Run("click ContinueButton", "wait 0.65", "key UpArrow", "click DetonatorButton", "wait 0.3");
+		Assert.Equal(0, UserDetails.playerdetails.amountOfDetonators);
+		foreach (var enemy in UnityEngine.Object.FindObjectsOfType<Enemy>()) Touch(start, enemy);
+		Assert.Equal(State.InGame_Active, MenuManager.Instance.MenuState);
+		start.Run("wait 8");
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Powerup>(), p => p.LevelPosition >= 0);
+		NoExceptions(start);
+	}
+
+	[Fact]
 	public void TeleportersCarryThePlayerAcross()
 	{
 		using var start = Playing(3);
