@@ -31,18 +31,26 @@ public class LevelMovableTile : LevelTile
 
 	#region Monobehaviour
 
+	private void Awake()
+	{
+		// The rest position, placed before the tile is activated.
+		_cachedPosition = transform.localPosition;
+	}
+
 	#endregion
 
 	#region Public Accessors
 
 	public void MoveOut()
 	{
-		StartCoroutine(Move(transform.localPosition - new Vector3(0, _height, 0)));
+		StopAllCoroutines();
+		StartCoroutine(Move(_cachedPosition - new Vector3(0, _height, 0)));
 	}
 
 	public void MoveIn()
 	{
-		StartCoroutine(Move(transform.localPosition + new Vector3(0, _height, 0)));
+		StopAllCoroutines();
+		StartCoroutine(Move(_cachedPosition));
 	}
 
 	public void SetMaterial(Material mat)
@@ -84,8 +92,8 @@ public class LevelMovableTile : LevelTile
 	}
 
 	/// <summary>
-	/// Each call starts a new move from the current position, so toggling mid-move leaves the tile
-	/// offset from its rest height by the unfinished part.
+	/// Each call stops an unfinished move and starts a new one from the current position towards
+	/// the rest height or _height below it.
 	/// </summary>
 	public void OnSwitchToggle()
 	{

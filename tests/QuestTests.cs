@@ -313,6 +313,15 @@ public class QuestTests
 		start.Run("wait 1");
 		Assert.All(UnityEngine.Object.FindObjectsOfType<LevelMovableTile>(), t => Assert.True(t.IsOut));
 		Assert.False(Pathfinding.Instance.TileInDirectionExists(23, eDirection.North));
+		// Stepping off and back on while the tiles still rise sinks them to where they were, not short of it.
+		var sunk = UnityEngine.Object.FindObjectsOfType<LevelMovableTile>().ToDictionary(t => t, t => t.transform.localPosition.y);
+		var trigger = UnityEngine.Object.FindObjectOfType<LevelTrigger>();
+		Touch(start, UnityEngine.Object.FindObjectsOfType<LevelTile>().First(t => t.LevelPosition == 2));
+		Touch(start, trigger);
+		Touch(start, UnityEngine.Object.FindObjectsOfType<LevelTile>().First(t => t.LevelPosition == 2));
+		Touch(start, trigger);
+		start.Run("wait 1");
+		Assert.All(sunk, t => Assert.Equal(t.Value, t.Key.transform.localPosition.y, 3));
 		NoExceptions(start);
 	}
 }
