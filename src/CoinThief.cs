@@ -175,7 +175,7 @@ public class CoinThief : Enemy
     }
 
     /// <summary>
-    /// Returns the shortest of the checked paths; null if the list is empty.
+    /// Returns the shortest of the checked paths; null if none of them reaches its coin.
     /// </summary>
     private int[] GetRouteToClosestCoin(List<Coin> coins)
     {
@@ -185,7 +185,7 @@ public class CoinThief : Enemy
         {
             Coin coin = coins[i];
             int[] path = Pathfinding.Instance.PathToPositionAgainstPlayer(LevelPosition, coin.LevelPosition);
-            if (resultPath == null || path.Length < resultPath.Length)
+            if (path.Length > 0 && (resultPath == null || path.Length < resultPath.Length))
             {
                 resultPath = path;
             }
