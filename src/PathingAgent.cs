@@ -66,12 +66,12 @@ public class PathingAgent
             {
                 tile = _path[_index];
                 target = levelController.GetLevelPosition(tile);
-                // Two equal tiles in a row give zero here, which makes the Lerp below divide by
-                // zero.
-                distance = Vector3.Distance(start, target);
-                // Taken from the previous position, as LevelPosition is only updated after the
+                // The same floor as above keeps two equal tiles in a row from making the Lerp
+                // below divide by zero.
+                distance = Mathf.Max(0.001f, Vector3.Distance(start, target));
+                // Taken from the tile just reached, as LevelPosition is only updated after the
                 // loop.
-                Direction = pathfinding.Direction(_position.LevelPosition, tile);
+                Direction = pathfinding.Direction(_path[_index - 1], tile);
             }
             else
             {
