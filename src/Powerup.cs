@@ -106,7 +106,7 @@ public class Powerup : Collectable
                 break; 
             
             case ePowerupType.Speed:
-                    musicManager.PlayPowerUp(collectRagePowerUpClip);
+                    musicManager.PlayPowerUp(collectSpeedPowerUpClip);
                 break;
 
             case ePowerupType.Shield:
