@@ -376,7 +376,7 @@ public class Enemy : MonoBehaviour, ILevelPosition
         else
         {
             movementSpeed = RemoteSettings.GetFloat(
-                "EnemyArcadeSpeed", 1.5f);
+                "EnemyQuestSpeed", 1.5f);
 
             float speedIncrement = RemoteSettings.GetFloat(
                 "EnemyQuestSpeedIncrement", 0.1575f);

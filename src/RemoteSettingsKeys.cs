@@ -48,7 +48,7 @@ public class RemoteSettingsKeys
     public const string EnemyArcadeSpeedIncrement = "EnemyArcadeSpeedIncrement";
     public const string EnemyArcadeSpeedIncrementEvery = "EnemyArcadeSpeedIncrementEvery";
 
-    public const string EnemyQuestSpeed = "EnemyArcadeSpeed";
+    public const string EnemyQuestSpeed = "EnemyQuestSpeed";
     public const string EnemyQuestSpeedIncrement = "EnemyQuestSpeedIncrement";
     public const string EnemyQuestSpeedIncrementEvery = "EnemyQuestSpeedIncrementEvery";
 
