@@ -82,6 +82,7 @@ public class LevelTimer : MonoBehaviour
 
         if (pauseDuration > 0.0f)
         {
+           timerPaused = new Timer.Handle();
            Timer.In(pauseDuration, UnpauseTimer, timerPaused);
         }
     }
@@ -214,6 +215,12 @@ public class LevelTimer : MonoBehaviour
 
         Reset();
 	}
+
+    private void OnDestroy()
+    {
+        Player.OnShieldApplied          -= CancelTimerPowerup;
+        LevelController.OnLevelSpawning -= Reset;
+    }
 
 	// Update is called once per frame
 	private void Update ()
