@@ -14,11 +14,23 @@ public class SwipingHand : MonoBehaviour
 
     private void Awake()
     {
-        // These lambdas are never unsubscribed from the static events.
-        Player.OnPlayerDespawn += (player) => gameObject.SetActive(false);
+        // These handlers are unsubscribed from the static events in OnDestroy.
+        Player.OnPlayerDespawn += Hide;
         Player.OnPlayerSpawned += CheckSetActive;
-        Player.OnPlayerReceivedInput += (player) => gameObject.SetActive(false);
+        Player.OnPlayerReceivedInput += Hide;
         _renderer = GetComponent<Renderer>();
+        gameObject.SetActive(false);
+    }
+
+    private void OnDestroy()
+    {
+        Player.OnPlayerDespawn -= Hide;
+        Player.OnPlayerSpawned -= CheckSetActive;
+        Player.OnPlayerReceivedInput -= Hide;
+    }
+
+    private void Hide(Player player)
+    {
         gameObject.SetActive(false);
     }
 
