@@ -12,11 +12,13 @@ public class LevelCameraTransition : MonoBehaviour
 	[SerializeField]
 	private float _minOrtho = 5f;
 
+	private System.Action<MenuManager.State> _onMenuStateChanged;
+
 	private void Start()
 	{
 		_backgroundCamera.orthographicSize = _maxOrtho;
-		// The anonymous handler cannot be unsubscribed and outlives this object.
-		MenuManager.OnMenuStateChanged += delegate(MenuManager.State state)
+		// The anonymous handler is kept so OnDestroy can unsubscribe it.
+		MenuManager.OnMenuStateChanged += _onMenuStateChanged = delegate(MenuManager.State state)
 		{
 			switch (state)
 			{
@@ -28,6 +30,11 @@ public class LevelCameraTransition : MonoBehaviour
 				break;
 			}
 		};
+	}
+
+	private void OnDestroy()
+	{
+		MenuManager.OnMenuStateChanged -= _onMenuStateChanged;
 	}
 
 	private void TryTransitionIn()
