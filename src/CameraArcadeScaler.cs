@@ -25,6 +25,6 @@ public class CameraArcadeScaler : MonoBehaviour
 			num += _arcadeOffset;
 		}
 		// Uses scaled time, so the zoom halts while the game is paused.
-		_camera.orthographicSize = Mathf.LerpUnclamped(_camera.orthographicSize, num, Time.deltaTime * 10f);
+		_camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, num, Time.deltaTime * 10f);
 	}
 }
