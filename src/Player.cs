@@ -270,6 +270,8 @@ public class Player : MonoBehaviour, ILevelPosition
         }
         else if (Input.GetMouseButton(0))
             inputDuration += Time.deltaTime;
+        else
+            inputDuration = 0;
 
         if (Input.GetMouseButtonUp(0) || inputDuration > 0.25f)
         {
