@@ -67,7 +67,7 @@ public class PlayerFuse : MonoBehaviour
 
         levelTimer = FindObjectOfType<LevelTimer>();
 
-        Vector3 spawnDirection = Vector3.forward;
+        Vector3 spawnDirection = GetSpawnDirection();
         // Create our segments
         segments = new Transform[fuseSegments + 1];
         for (int loop = 0; loop < fuseSegments; loop++)
@@ -79,7 +79,7 @@ public class PlayerFuse : MonoBehaviour
 
         // flame one
         Transform flame = Instantiate(fuseFlamePrefab, null, true);
-        flame.position = transform.position + segmentOffset + flameOffset + Vector3.forward * (initialDistance * fuseSegments);
+        flame.position = transform.position + segmentOffset + flameOffset + spawnDirection * (initialDistance * fuseSegments);
         segments[fuseSegments] = flame;
     }
     void LateUpdate()
