@@ -48,7 +48,7 @@ public class ObjectiveCompleteUI : MonoBehaviour
 	[SerializeField]
 	private AudioClip _audioClip;
 	
-	private Timer.Handle _delay;
+	private Timer.Handle _delay = new Timer.Handle();
 
 	private eState _state;
 
