@@ -27,9 +27,9 @@ public class PlayerAnimations : MonoBehaviour
 
             if (timer == null)
                 return false;
-        // Worry plays in the last 5 seconds of an unstable timer, unless the shield glow is
-        // running.
-        if (timer.GameTimer <= WORRY_ANIM_LENGTH && !timer.IsStable() && !DoingShield)
+        // Worry plays in the last 5 seconds of an unstable timer, unless the player is shielded or
+        // the shield glow is running.
+        if (timer.GameTimer <= WORRY_ANIM_LENGTH && !timer.IsStable() && !DoingShield && !player.IsShielded)
         {
 
             if (!DoingGlow)
