@@ -37,7 +37,7 @@ public class TutorialCoinThief : ITutorial {
                 yield return new WaitForSeconds(0.4f);
 
                 ParticleSystem collectFx = Instantiate(coinParticles);
-                collectFx.transform.position = coin.transform.localPosition;
+                collectFx.transform.position = coin.transform.position;
                 coin.SetActive(false);
             }
 
@@ -55,7 +55,7 @@ public class TutorialCoinThief : ITutorial {
             yield return new WaitForSeconds(1);
 
             ParticleSystem deathFx = Instantiate(killParticles);
-            deathFx.transform.position = thief.transform.localPosition;
+            deathFx.transform.position = thief.transform.position;
 
             Go.to(thief, 0.4f, new GoTweenConfig().scale(1.5f).setEaseType(GoEaseType.BackOut)
                 .onComplete(delegate(AbstractGoTween t) {
