@@ -278,6 +278,23 @@ public class QuestTests
 	}
 
 	[Fact]
+	public void ADetonatorLeavesEnemiesDyingMidDropHarmlessAndThenPlacesTheNextPowerup()
+	{
+		using var start = Playing(2);
+		UserDetails.playerdetails.amountOfDetonators = 1;
+		start.Run("key UpArrow", "wait 0.5");
+		Touch(start, UnityEngine.Object.FindObjectOfType<Enemy>());
+		// The continue drops the enemies in again; the detonator goes off while one is still dropping.
+		start.Run("click ContinueButton", "wait 0.65", "key UpArrow", "click DetonatorButton", "wait 0.3");
+		Assert.Equal(0, UserDetails.playerdetails.amountOfDetonators);
+		foreach (var enemy in UnityEngine.Object.FindObjectsOfType<Enemy>()) Touch(start, enemy);
+		Assert.Equal(State.InGame_Active, MenuManager.Instance.MenuState);
+		start.Run("wait 8");
+		Assert.Contains(UnityEngine.Object.FindObjectsOfType<Powerup>(), p => p.LevelPosition >= 0);
+		NoExceptions(start);
+	}
+
+	[Fact]
 	public void TeleportersCarryThePlayerAcross()
 	{
 		using var start = Playing(3);
@@ -296,6 +313,15 @@ public class QuestTests
 		start.Run("wait 1");
 		Assert.All(UnityEngine.Object.FindObjectsOfType<LevelMovableTile>(), t => Assert.True(t.IsOut));
 		Assert.False(Pathfinding.Instance.TileInDirectionExists(23, eDirection.North));
+		// Stepping off and back on while the tiles still rise sinks them to where they were, not short of it.
+		var sunk = UnityEngine.Object.FindObjectsOfType<LevelMovableTile>().ToDictionary(t => t, t => t.transform.localPosition.y);
+		var trigger = UnityEngine.Object.FindObjectOfType<LevelTrigger>();
+		Touch(start, UnityEngine.Object.FindObjectsOfType<LevelTile>().First(t => t.LevelPosition == 2));
+		Touch(start, trigger);
+		Touch(start, UnityEngine.Object.FindObjectsOfType<LevelTile>().First(t => t.LevelPosition == 2));
+		Touch(start, trigger);
+		start.Run("wait 1");
+		Assert.All(sunk, t => Assert.Equal(t.Value, t.Key.transform.localPosition.y, 3));
 		NoExceptions(start);
 	}
 }
