@@ -249,7 +249,7 @@ public class AchievementsManager: MonoBehaviour
 
     /// <summary>
     /// The index is the count of achieved and claimed entries, so claiming must follow the list
-    /// order for it to point at the next unclaimed one.
+    /// order for it to point at the next unclaimed one; once all are claimed it stays on the last.
     /// </summary>
     public void ActiveAchievement()
     {
@@ -258,7 +258,7 @@ public class AchievementsManager: MonoBehaviour
         foreach (Achievement a in AchievementsList)
         {
            
-            if (a.Achieved && a.Claimed)
+            if (a.Achieved && a.Claimed && ActiveAchievementIndex < AchievementsList.Count - 1)
             {
                 ActiveAchievementIndex++;
             }
@@ -325,7 +325,7 @@ public class AchievementsManager: MonoBehaviour
 
     public bool GetAchieved()
     {
-        return AchievementsList[ActiveAchievementIndex].Achieved;
+        return AchievementsList[ActiveAchievementIndex].Achieved && !AchievementsList[ActiveAchievementIndex].Claimed;
     }
 
     public int GetReward()

@@ -162,6 +162,25 @@ public class ArcadeTests
 	}
 
 	[Fact]
+	public void ClaimingTheLastAchievementPaysItOnceAndThePanelStaysOnIt()
+	{
+		using var start = Returning(50);
+		foreach (var a in AchievementsManager.AchievementsList) { a.Progress = a.Target; a.Achieved = a.Claimed = true; }
+		AchievementsManager.AchievementsList[^1].Claimed = false;
+		start.Run("quit");
+		AchievementsManager.AchievementsList.Clear();
+		start.Host.Boot();
+		start.Run("wait 8", "click CalendarCloseButton", "click PlayButton", "wait 5");
+		Assert.Contains("AchievementText: DEFEATED\n128/128 ENEMIES", start.Run("show"));
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click AchievementClaimButton", "wait 4");
+		Assert.Equal(coins + 150, UserDetails.playerdetails.Currency);
+		Assert.Equal("no button AchievementClaimButton on screen", start.Host.Run("click AchievementClaimButton"));
+		Assert.Contains("AchievementText: DEFEAT\n128/128 ENEMIES", start.Run("show"));
+		Assert.DoesNotContain("Exception", start.Log);
+	}
+
+	[Fact]
 	public void ProgressCountsOnlyMatchingArcadeEventsAndStopsAtTheTarget()
 	{
 		using var start = Returning();
