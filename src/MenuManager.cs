@@ -700,7 +700,7 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 	void OnApplicationPause( bool isPaused )
 	{
 		// TogglePause logic for when triggered via home button presses
-		if ( isPaused )
+		if ( isPaused && !GamePaused )
 			TogglePause();
 
 		Time.timeScale = ( isPaused || GamePaused ) ? 0.0f : 1.0f;

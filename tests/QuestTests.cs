@@ -192,6 +192,12 @@ public class QuestTests
 		Assert.Equal(time, GameManager.Instance.levelTimer.GameTimer);
 		Assert.Contains("PauseGoal2: Collect 5 Coins", start.Run("show"));
 		Assert.Equal(UserDetails.playerdetails.Currency, PlayerPrefs.GetInt("Currency"));
+		// A round the player paused stays paused over a trip to the background.
+		start.Run("click ResumeButton", "click PauseButton");
+		time = GameManager.Instance.levelTimer.GameTimer;
+		start.Run("background 30", "wait 2");
+		Assert.True(MenuManager.Instance.GamePaused);
+		Assert.Equal(time, GameManager.Instance.levelTimer.GameTimer);
 		NoExceptions(start);
 	}
 
