@@ -50,8 +50,10 @@ public class RateMe : MonoBehaviour {
 	void Update () {
 		if (MenuManager.Instance.PopUpActivated == false && UserDetails.playerdetails.HighestLevel >= 5 && Disabled == false 
 			&& Triggered == true && !MenuManager.Instance.PopUpActivated && MenuManager.Instance.MenuState == MenuManager.State.LevelComplete) {
-			// Triggered is not cleared here, so the popup is only scheduled while no popup is
-			// open.
+			// Cleared with the next 48-hour deadline set, so the popup is scheduled once, not
+			// every frame until it opens, and not again after it closes.
+			Triggered = false;
+			PopUpTime = DateTime.UtcNow.AddSeconds (ReshowTime);
 			Timer.In(1f, RateMePopUp.OpenPanelPressed);
 		}
 		if(Triggered == false && Disabled == false) {

@@ -164,6 +164,7 @@ public class ServicesTests
 		start.Run("click RateFeedbackButton");
 		Assert.Contains("OpenURL: https://play.google.com/store/apps/details?id=", start.Log);
 		Assert.False(MenuManager.Instance.PopUpActivated);
+		Assert.DoesNotContain("RateYesButton", start.Run("wait 2", "show"));
 	}
 
 	[Fact]
