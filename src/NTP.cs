@@ -99,8 +99,17 @@ public class NTP
             yield break;
         }
         
+        // A lost request or reply never completes the receive, so it fails after 5 seconds.
+        float deadline = Time.realtimeSinceStartup + 5f;
         while (!asyncResult.IsCompleted)
         {
+            if (Time.realtimeSinceStartup > deadline)
+            {
+                socket.Close();
+                callback(false, DateTime.UtcNow); // Invoke callback with failure.
+                GameObject.Destroy(ntp.gameObject);
+                yield break;
+            }
             yield return null;
         }
         

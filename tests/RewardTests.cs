@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -140,5 +142,21 @@ public class RewardTests
 		Assert.Contains("CalendarTimerText: CANNOT REACH SERVER", start.Run("show"));
 		Assert.Equal(coins, UserDetails.playerdetails.Currency);
 		Assert.False(PlayerPrefs.HasKey("CalendarRewardDay"));
+	}
+
+	[Fact]
+	public void CalendarGivesUpOnAServerThatNeverAnswers()
+	{
+		using var start = Returning();
+		using var silent = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+		string settings = Path.Combine(Directory.CreateDirectory(start.Data).FullName, "remote-settings.json");
+		File.WriteAllText(settings, "{ \"NTPHost\": \"127.0.0.1\", \"NTPPort\": " + ((IPEndPoint)silent.Client.LocalEndPoint).Port + " }");
+		RemoteSettings.Load(settings);
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click CalendarClaimButton");
+		Settle(start);
+		Assert.Null(GameObject.Find("NTP.GetTime"));
+		Assert.Contains("CalendarTimerText: CANNOT REACH SERVER", start.Run("show"));
+		Assert.Equal(coins, UserDetails.playerdetails.Currency);
 	}
 }
