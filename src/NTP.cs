@@ -40,7 +40,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -57,7 +59,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
 
@@ -68,7 +72,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -83,7 +89,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -95,7 +103,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -122,7 +132,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
