@@ -42,7 +42,7 @@ public class ScorePulse : MonoBehaviour {
 
     public void PulseScale(bool PauseScale = false)
     {
-        if ( PauseScale)
+        if ( !PauseScale)
         {
             ScaleUp();
         }

@@ -77,6 +77,20 @@ public class ArcadeTests
 	}
 
 	[Fact]
+	public void ANewArcadeHighScoreHoldsTheScorePanelEnlarged()
+	{
+		using var start = Returning();
+		start.Run("click PlayButton", "wait 5", "click LevelStartTutorialPlayButton", "wait 2");
+		var panel = MusicManager.Instance.ScorePanel;
+		Touch(start, SceneBuilder.Get<List<Bit>>(LevelController.Instance, "bits")[0]);
+		start.Run("wait 0.3");
+		Assert.True(MusicManager.Instance.AlreadyReachedHighScore);
+		Assert.Equal(panel.ScaleToSize, panel.ScoreToScale.localScale);
+		start.Run("wait 1");
+		Assert.Equal(Vector3.one, panel.ScoreToScale.localScale);
+	}
+
+	[Fact]
 	public void VictoryOnTheLastArcadeLevelWrapsToTheFirst()
 	{
 		using var start = Returning();
