@@ -15,7 +15,13 @@ public class SpriteForPlatform : MonoBehaviour
 
     private void OnEnable()
     {
+#if UNITY_ANDROID
         var spriteName = android;
+#elif UNITY_IOS
+        var spriteName = iOS;
+#else
+        var spriteName = generic;
+#endif
 
         var sprite = GetComponent<tk2dSprite>();
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 public class ScreenTests
@@ -8,6 +9,8 @@ public class ScreenTests
 	public void RoundLabelsItsLevelUntilTheFirstMoveAndTheScreensRunCleanly()
 	{
 		using var start = ArcadeTests.Returning();
+		// Off Android and iOS the game services buttons show the generic icons.
+		Assert.Equal(new[] { "Achievements", "Highscores" }, UnityEngine.Object.FindObjectsOfType<SpriteForPlatform>().Select(p => p.GetComponent<tk2dSprite>().CurrentSprite.name).OrderBy(n => n));
 		start.Run("click CogButton", "wait 3", "click CogButton", "click QuestButton", "wait 2", "tap 540 340", "wait 1", "click LevelStartPlayButton", "wait 2");
 		Assert.Contains("LevelCountDisplay: LEVEL 1", start.Run("show"));
 		Assert.DoesNotContain("LevelCountDisplay", start.Run("swipe upright", "show"));
