@@ -25,8 +25,9 @@ public class ZZZSpawner : MonoBehaviour {
 
     public void DeActivateSpawner()
     {
-        // The loop ends after its current wait, so one more Z may still appear.
+        // The loop stops at once, so an ActivateSpawner during its wait starts the only one.
         Spawn = false;
+        StopAllCoroutines();
     }
 
     public IEnumerator SpawnZ()
