@@ -61,6 +61,13 @@ public class LevelCountDisplay : MonoBehaviour
         GameManager.OnRoundBegin += Hide;
     }
 
+    private void OnDestroy()
+    {
+        LevelController.OnLevelSpawned -= Show;
+        LevelController.OnLevelDespawning -= Hide;
+        GameManager.OnRoundBegin -= Hide;
+    }
+
     private void Update()
     {
         // The label only shows until the player first moves.
