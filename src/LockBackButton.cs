@@ -27,6 +27,11 @@ public class LockBackButton : MonoBehaviour
         _iconColor = _iconSprite.color;
     }
 
+    private void OnDestroy()
+    {
+        MenuManager.OnMenuStateChanged -= OnMenuStateChanged;
+    }
+
     private void SetLocked(bool locked)
     {
         _uiItem.enabled = !locked;
