@@ -131,6 +131,11 @@ public class ContinueOverlay : MonoBehaviour {
 		AdsHelper.OnVideoComplete += OnVideoComplete;
 	}
 
+	void OnDestroy() {
+		MenuManager.OnMenuStateChanged -= OnMenuStateChanged;
+		AdsHelper.OnVideoComplete -= OnVideoComplete;
+	}
+
 	void Update() {
 		// The countdown is frozen while an ad is on screen so watching cannot run it out.
 		if(AdsHelper.IsAdShown)
