@@ -31,6 +31,10 @@ public class DeathOverlay : MonoBehaviour {
 		AdsHelper.OnVideoComplete += OnVideoComplete;
 	}
 
+	void OnDestroy() {
+		AdsHelper.OnVideoComplete -= OnVideoComplete;
+	}
+
 	void OnEnable() {
 
 		IAPButton.SetActive(!UserDetails.DoubleCoins);
