@@ -211,6 +211,7 @@ public class LevelComplete : MonoBehaviour
     }
 
     void OnDestroy() {
+        AdsHelper.OnVideoComplete -= OnVideoComplete;
         RemoteSettings.Updated -= HandleRemoteUpdate;
     }
 
