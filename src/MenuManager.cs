@@ -682,6 +682,7 @@ public class MenuManager : MonoBehaviour, IBackButtonHandler
 
         if ( GatchaFromCharacterSelect ) 
 		{
+			GatchaFromCharacterSelect = false;
 			MenuState = State.Menu_CharacterSelection;
 		}
 		else
