@@ -39,6 +39,7 @@ public class ZFloating : MonoBehaviour {
 	    if(Manager.MenuState != MenuManager.State.Menu_Main)
         {
             Go.killAllTweensWithTarget(transform);
+            Go.killAllTweensWithTarget(transform.GetComponent<tk2dTextMesh>());
             Destroy(gameObject);
         }
 	}
