@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows each string for _cycleTime-independent whole seconds: the index is the integer elapsed
-/// second modulo the count.
+/// Shows each string for _cycleTime seconds: the index is the number of whole cycles elapsed
+/// modulo the count.
 /// </summary>
 public class TextCycle : MonoBehaviour
 {
@@ -46,8 +46,8 @@ public class TextCycle : MonoBehaviour
         }
 
         _time += Time.deltaTime;
-        // With 3 strings, at 4.6 s the index is 4 % 3 = 1.
-        var currentIndex = (int)_time % _strings.Length;
+        // With 3 strings and a 1 s cycle, at 4.6 s the index is 4 % 3 = 1.
+        var currentIndex = (int)(_time / _cycleTime) % _strings.Length;
 
         _text.text = _strings[currentIndex];
     }
