@@ -177,7 +177,8 @@ public class ScoreDisplay : MonoBehaviour
 
             case ScoreTypeEnum.Menu_Arcade_Level:
 
-                scoreValue = UserDetails.playerdetails.ArcadeHighestLevel;
+                // Stored zero-based, shown one-based like the panel's readout.
+                scoreValue = UserDetails.playerdetails.ArcadeHighestLevel + 1;
                 if (previousInt != scoreValue)
                 {
                     previousInt = scoreValue;

@@ -72,7 +72,7 @@ public class ArcadeTests
 		start.Host.Boot();
 		start.Run("wait 8");
 		Assert.Equal(final, UserDetails.playerdetails.ArcadeHighscore);
-		Assert.Contains("MenuArcadeScoreText: ARCADE HIGH SCORE " + final + " | MenuArcadeLevelText: ARCADE HIGHEST LEVEL 1", start.Run("show"));
+		Assert.Contains("MenuArcadeScoreText: ARCADE HIGH SCORE " + final + " | MenuArcadeLevelText: ARCADE HIGHEST LEVEL 2", start.Run("show"));
 		Assert.True(!start.Log.Contains("Exception"), start.Log);
 	}
 
