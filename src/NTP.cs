@@ -40,7 +40,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -57,7 +59,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
 
@@ -68,7 +72,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -83,7 +89,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
@@ -95,12 +103,23 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         
+        // A lost request or reply never completes the receive, so it fails after 5 seconds.
+        float deadline = Time.realtimeSinceStartup + 5f;
         while (!asyncResult.IsCompleted)
         {
+            if (Time.realtimeSinceStartup > deadline)
+            {
+                socket.Close();
+                callback(false, DateTime.UtcNow); // Invoke callback with failure.
+                GameObject.Destroy(ntp.gameObject);
+                yield break;
+            }
             yield return null;
         }
         
@@ -113,7 +132,9 @@ public class NTP
 
         catch
         {
+            socket.Close();
             callback(false, DateTime.UtcNow); // Invoke callback with failure.
+            GameObject.Destroy(ntp.gameObject);
             yield break;
         }
         

@@ -72,8 +72,22 @@ public class ArcadeTests
 		start.Host.Boot();
 		start.Run("wait 8");
 		Assert.Equal(final, UserDetails.playerdetails.ArcadeHighscore);
-		Assert.Contains("MenuArcadeScoreText: ARCADE HIGH SCORE " + final + " | MenuArcadeLevelText: ARCADE HIGHEST LEVEL 1", start.Run("show"));
+		Assert.Contains("MenuArcadeScoreText: ARCADE HIGH SCORE " + final + " | MenuArcadeLevelText: ARCADE HIGHEST LEVEL 2", start.Run("show"));
 		Assert.True(!start.Log.Contains("Exception"), start.Log);
+	}
+
+	[Fact]
+	public void ANewArcadeHighScoreHoldsTheScorePanelEnlarged()
+	{
+		using var start = Returning();
+		start.Run("click PlayButton", "wait 5", "click LevelStartTutorialPlayButton", "wait 2");
+		var panel = MusicManager.Instance.ScorePanel;
+		Touch(start, SceneBuilder.Get<List<Bit>>(LevelController.Instance, "bits")[0]);
+		start.Run("wait 0.3");
+		Assert.True(MusicManager.Instance.AlreadyReachedHighScore);
+		Assert.Equal(panel.ScaleToSize, panel.ScoreToScale.localScale);
+		start.Run("wait 1");
+		Assert.Equal(Vector3.one, panel.ScoreToScale.localScale);
 	}
 
 	[Fact]
@@ -159,6 +173,25 @@ public class ArcadeTests
 		start.Host.Boot();
 		Assert.Equal(1, AchievementsManager.Instance.ActiveAchievementIndex);
 		Assert.True(AchievementsManager.AchievementsList[0].Claimed);
+	}
+
+	[Fact]
+	public void ClaimingTheLastAchievementPaysItOnceAndThePanelStaysOnIt()
+	{
+		using var start = Returning(50);
+		foreach (var a in AchievementsManager.AchievementsList) { a.Progress = a.Target; a.Achieved = a.Claimed = true; }
+		AchievementsManager.AchievementsList[^1].Claimed = false;
+		start.Run("quit");
+		AchievementsManager.AchievementsList.Clear();
+		start.Host.Boot();
+		start.Run("wait 8", "click CalendarCloseButton", "click PlayButton", "wait 5");
+		Assert.Contains("AchievementText: DEFEATED\n128/128 ENEMIES", start.Run("show"));
+		int coins = UserDetails.playerdetails.Currency;
+		start.Run("click AchievementClaimButton", "wait 4");
+		Assert.Equal(coins + 150, UserDetails.playerdetails.Currency);
+		Assert.Equal("no button AchievementClaimButton on screen", start.Host.Run("click AchievementClaimButton"));
+		Assert.Contains("AchievementText: DEFEAT\n128/128 ENEMIES", start.Run("show"));
+		Assert.DoesNotContain("Exception", start.Log);
 	}
 
 	[Fact]
