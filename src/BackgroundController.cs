@@ -52,12 +52,12 @@ public class BackgroundController : MonoBehaviour
 			return;
 		}
 		// A theme that is missing or has no background falls back to the first one.
-		int num = _levelController.Themes.IndexOf(_levelController.CurrentTheme);
-		if (num < 0 || num >= _backgrounds.Length)
+		int themeIndex = _levelController.Themes.IndexOf(_levelController.CurrentTheme);
+		if (themeIndex < 0 || themeIndex >= _backgrounds.Length)
 		{
-			num = 0;
+			themeIndex = 0;
 		}
-		Vector3 localPosition = _backgrounds[num].localPosition;
+		Vector3 localPosition = _backgrounds[themeIndex].localPosition;
 		localPosition.y = 0f;
 		Vector3 position = base.transform.parent.position;
 		// Shifts this object so the chosen background sits under the parent's origin, ignoring its
@@ -109,8 +109,8 @@ public class BackgroundController : MonoBehaviour
 		for (int i = 0; i < _backgrounds.Length; i++)
 		{
 			Theme theme = ((i < themes.Count) ? themes[i] : _comingSoonThemes[i - themes.Count]);
-			Transform transform = (_backgrounds[i] = UnityEngine.Object.Instantiate(theme.BackgroundPrefab, base.transform, false).transform);
-			transform.localPosition = _offset + _spacing * i;
+			Transform background = (_backgrounds[i] = UnityEngine.Object.Instantiate(theme.BackgroundPrefab, base.transform, false).transform);
+			background.localPosition = _offset + _spacing * i;
 		}
 		LevelController.OnLevelSpawning += OnLevelSpawned;
 		LevelController.OnLevelSpawned += OnLevelSpawned;
@@ -120,11 +120,11 @@ public class BackgroundController : MonoBehaviour
 		if (!(MenuManager.Instance == null) && MenuManager.Instance.MenuState != MenuManager.State.Overworld)
 		{
 			Details playerdetails = UserDetails.playerdetails;
-			int num = ((playerdetails.LastLevelPlayed < 0) ? playerdetails.HighestLevel : playerdetails.LastLevelPlayed);
+			int level = ((playerdetails.LastLevelPlayed < 0) ? playerdetails.HighestLevel : playerdetails.LastLevelPlayed);
 			// Ten levels per world, wrapped by background count: level 37 with 5 backgrounds gives
 			// 3 % 5 = 3.
-			int num2 = num / 10 % _backgrounds.Length;
-			Vector3 localPosition = _backgrounds[num2].localPosition;
+			int backgroundIndex = level / 10 % _backgrounds.Length;
+			Vector3 localPosition = _backgrounds[backgroundIndex].localPosition;
 			localPosition.y = 0f;
 			Vector3 position = base.transform.parent.position;
 			_targetPosition = -position - localPosition + _centreNudge;
@@ -143,30 +143,30 @@ public class BackgroundController : MonoBehaviour
 			base.transform.localPosition = _targetPosition;
 		}
 		_ = base.transform.parent.localPosition.magnitude;
-		float magnitude = _spacing.magnitude;
-		float num = base.transform.position.magnitude;
+		float spacing = _spacing.magnitude;
+		float distance = base.transform.position.magnitude;
 		// Distance travelled measured in background spacings; 2.7 means between the third and
 		// fourth theme.
-		float num2 = (num - backgroundGradientOffset) / magnitude;
-		int num3 = Mathf.Max(0, Mathf.FloorToInt(num2));
-		int index = Mathf.Max(0, Mathf.CeilToInt(num2));
-		float num4 = 1f - backgroundThemeThreshold;
-		float num5 = num2 % 1f;
+		float step = (distance - backgroundGradientOffset) / spacing;
+		int fromIndex = Mathf.Max(0, Mathf.FloorToInt(step));
+		int toIndex = Mathf.Max(0, Mathf.CeilToInt(step));
+		float blendStart = 1f - backgroundThemeThreshold;
+		float fraction = step % 1f;
 		float t = 0f;
 		// Colour blends to the next theme only in the last backgroundThemeThreshold fraction: with
 		// 0.4, a fraction of 0.8 gives t = 0.5.
-		if (num5 > num4)
+		if (fraction > blendStart)
 		{
-			t = (num5 - num4) / backgroundThemeThreshold;
+			t = (fraction - blendStart) / backgroundThemeThreshold;
 		}
 		float a = backgroundAlphaMax;
 		// Alpha dips from max to min across the first part of each step, then climbs back over the
 		// blend zone.
-		a = ((!(num5 < num4)) ? Mathf.LerpUnclamped(backgroundAlphaMin, backgroundAlphaMax, (num5 - num4) / backgroundThemeThreshold) : Mathf.LerpUnclamped(backgroundAlphaMax, backgroundAlphaMin, num5 / num4));
+		a = ((!(fraction < blendStart)) ? Mathf.LerpUnclamped(backgroundAlphaMin, backgroundAlphaMax, (fraction - blendStart) / backgroundThemeThreshold) : Mathf.LerpUnclamped(backgroundAlphaMax, backgroundAlphaMin, fraction / blendStart));
 		ThemeCollection themes = _levelController.Themes;
-		Theme theme = ((num3 < themes.Count) ? themes[num3] : _comingSoonThemes[num3 - themes.Count]);
-		Theme theme2 = ((index < themes.Count) ? themes[index] : _comingSoonThemes[index - themes.Count]);
-		Color backgroundColor = Color.LerpUnclamped(theme.BackgroundColor, theme2.BackgroundColor, t);
+		Theme fromTheme = ((fromIndex < themes.Count) ? themes[fromIndex] : _comingSoonThemes[fromIndex - themes.Count]);
+		Theme toTheme = ((toIndex < themes.Count) ? themes[toIndex] : _comingSoonThemes[toIndex - themes.Count]);
+		Color backgroundColor = Color.LerpUnclamped(fromTheme.BackgroundColor, toTheme.BackgroundColor, t);
 		backgroundColor.a = a;
 		// A second smoothing pass hides jumps when the index changes.
 		_backgroundColor = Color.Lerp(_backgroundColor, backgroundColor, Time.unscaledDeltaTime * 5f);
