@@ -142,7 +142,6 @@ public class BackgroundController : MonoBehaviour
 		{
 			base.transform.localPosition = _targetPosition;
 		}
-		_ = base.transform.parent.localPosition.magnitude;
 		float spacing = _spacing.magnitude;
 		float distance = base.transform.position.magnitude;
 		// Distance travelled measured in background spacings; 2.7 means between the third and
