@@ -19,12 +19,12 @@ public class CameraArcadeScaler : MonoBehaviour
 	private void Update()
 	{
 		// Target size is recomputed each frame so toggling arcade mode eases in and out.
-		float num = _initialScale;
+		float targetSize = _initialScale;
 		if (UserDetails.ARCADEMODE)
 		{
-			num += _arcadeOffset;
+			targetSize += _arcadeOffset;
 		}
 		// Uses scaled time, so the zoom halts while the game is paused.
-		_camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, num, Time.deltaTime * 10f);
+		_camera.orthographicSize = Mathf.Lerp(_camera.orthographicSize, targetSize, Time.deltaTime * 10f);
 	}
 }
