@@ -10,14 +10,14 @@ public class CameraAspectScaler : MonoBehaviour
 
 	private void OnEnable()
 	{
-		Camera component = GetComponent<Camera>();
-		if ((bool)component)
+		Camera camera = GetComponent<Camera>();
+		if (camera)
 		{
-			float aspect = component.aspect;
+			float aspect = camera.aspect;
 			// Aspect 0.5625 gives maxScale and 0.75 gives minScale; the lerp clamps outside that
 			// range.
 			float t = (aspect - 0.5625f) / 0.1875f;
-			component.orthographicSize = Mathf.Lerp(maxScale, minScale, t);
+			camera.orthographicSize = Mathf.Lerp(maxScale, minScale, t);
 		}
 	}
 }
