@@ -58,7 +58,7 @@ public class AchievementPopUp : MonoBehaviour
         // tween was mid-flight.
         position.x = -30;
         AchievementPanel.transform.localPosition = position;
-        position.x = (float)0;
+        position.x = 0;
 
         // Stops any running slide so two tweens never fight over the same transform.
         Go.killAllTweensWithTarget(AchievementPanel.transform);
