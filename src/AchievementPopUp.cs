@@ -89,7 +89,7 @@ public class AchievementPopUp : MonoBehaviour
     {
         // The reward is read before the claim is recorded, so it belongs to the achievement on
         // display.
-        int reward = AchievementsManager.Instance.GetReward(); ;
+        int reward = AchievementsManager.Instance.GetReward();
         RewardText.text = RewardText2.text = reward.ToString();
         ClaimButton.SetActive(false);
         StartCoroutine(GiveReward(reward));
