@@ -42,7 +42,7 @@ public class CharacterManager : MonoBehaviour
         get
         {
             return CurrentCharacter == null ? CharacterBonus.None : 
-                (CharacterBonus) CurrentCharacter.Bonus;
+                CurrentCharacter.Bonus;
         }
     }
     public int CharacterCount
