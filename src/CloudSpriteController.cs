@@ -30,10 +30,9 @@ public class CloudSpriteController : MonoBehaviour
 			for (int i = 0; i < 4; i++)
 			{
 				string cloudSpriteName = $"{cloudType}{i + 1}";
-				tk2dSprite[] clouds = Clouds;
-				foreach (tk2dSprite tk2dSprite in clouds)
+				foreach (tk2dSprite cloud in Clouds)
 				{
-					tk2dSprite.SetSprite(cloudSpriteName);
+					cloud.SetSprite(cloudSpriteName);
 				}
 				yield return new WaitForSeconds(cycleSpeed);
 			}
