@@ -61,31 +61,31 @@ public class DailyRewardButton : MonoBehaviour {
 
 			TimerText.text = string.Format("{0:00}:{1:00}:{2:00}", timeleft.Hours, timeleft.Minutes, timeleft.Seconds);
 
-			// The fraction of a 4-hour wait still remaining, not completed; e.g. 3 hours left
+			// The fraction of a 4-hour wait still remaining; e.g. 3 hours left
 			// gives 0.75, showing Flame[1] with one fuse segment burnt.
-			double percentCompleted = (float)timeleft.TotalSeconds / (double)(60 * 60 * 4);
+			double fractionRemaining = (float)timeleft.TotalSeconds / (double)(60 * 60 * 4);
 
 			// Each fifth of the wait that passes disables one more fuse segment and moves the
 			// flame one step along.
-			if(percentCompleted>0.8f)
+			if(fractionRemaining>0.8f)
             {
 				Flame[0].enabled = true;
 			}
 
-			else if(percentCompleted > 0.6f)
+			else if(fractionRemaining > 0.6f)
             {
 				Fuse[0].enabled = false;
 				Flame[1].enabled = true;
 			}
 
-			else if (percentCompleted > 0.4f)
+			else if (fractionRemaining > 0.4f)
 			{
 				Fuse[0].enabled = false;
 				Fuse[1].enabled = false;
 				Flame[2].enabled = true;
 			}
 
-			else if (percentCompleted > 0.2f)
+			else if (fractionRemaining > 0.2f)
 			{
 				Fuse[0].enabled = false;
 				Fuse[1].enabled = false;
@@ -93,7 +93,7 @@ public class DailyRewardButton : MonoBehaviour {
 				Flame[3].enabled = true;
 			}
 
-			else if (percentCompleted > 0)
+			else if (fractionRemaining > 0)
 			{
 				Fuse[0].enabled = false;
 				Fuse[1].enabled = false;
