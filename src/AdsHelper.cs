@@ -62,7 +62,7 @@ public class AdsHelper : MonoSingleton<AdsHelper>
 
         MenuManager.OnMenuStateChanged += OnMenuStateChanged;
 
-        Tapjoy.OnConnectSuccess += TapyjoyOnConnectSuccess;
+        Tapjoy.OnConnectSuccess += TapjoyOnConnectSuccess;
         TJPlacement.OnContentShow += TapjoyOnContentShow;
         TJPlacement.OnContentDismiss += TapjoyOnContentDismiss;
         Tapjoy.OnGetCurrencyBalanceResponse += TapjoyOnGetCurrencyBalance;
@@ -271,7 +271,7 @@ public class AdsHelper : MonoSingleton<AdsHelper>
         if (!Tapjoy.IsConnected)
             Tapjoy.Connect("YOUR_TAPJOY_SDK_KEY");
     }
-    void TapyjoyOnConnectSuccess()
+    void TapjoyOnConnectSuccess()
     {
         Tapjoy.GetCurrencyBalance();
         tapjoyPlacement = TJPlacement.CreatePlacement(tapjoyPlacementName);
