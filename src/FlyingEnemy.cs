@@ -35,18 +35,18 @@ public class FlyingEnemy : Enemy
             return;
 
         Vector3 origin = transform.position;
-        Vector3 heading = Vector3.MoveTowards(
+        Vector3 nextPosition = Vector3.MoveTowards(
             origin, player.transform.position,
             movementSpeed * Time.deltaTime);
 
-        transform.position = heading;
+        transform.position = nextPosition;
     
         // Facing follows the dominant axis of this frame's step; a zero step (already at the
         // player) normalizes to zero and reads as North.
-        var movingDir = Vector3.Normalize(heading - origin);
-        var moveLeft = Mathf.Abs(movingDir.x);
-        var moveDown = Mathf.Abs(movingDir.z);
-        if (moveLeft > moveDown)
+        var movingDir = Vector3.Normalize(nextPosition - origin);
+        var moveX = Mathf.Abs(movingDir.x);
+        var moveZ = Mathf.Abs(movingDir.z);
+        if (moveX > moveZ)
         {
             this.movingDirection = movingDir.x < 0 ?
                 eDirection.West : eDirection.East;
