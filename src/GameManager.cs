@@ -145,15 +145,15 @@ public class GameManager : MonoBehaviour
         UserDetails.ARCADEMODE = false;
 
         // Get the current level to spawn for the overworld here
-        int HighestLevel = UserDetails.playerdetails.HighestLevel;
+        int highestLevel = UserDetails.playerdetails.HighestLevel;
 
         // to spawn the proper level here for the overworld
         // get the highest level will give us a level spawned
         // spawn a generic level for that highest level, do not set
         // the game state to be in play
         levelController.SpawnBackground(
-            this.levels[HighestLevel % this.levels.Length],
-            HighestLevel / coinsForAllLetters);
+            this.levels[highestLevel % this.levels.Length],
+            highestLevel / coinsForAllLetters);
 
         if (OnGameEnd != null)
         {
