@@ -153,7 +153,7 @@ public class GameManager : MonoBehaviour
         // the game state to be in play
         levelController.SpawnBackground(
             this.levels[highestLevel % this.levels.Length],
-            highestLevel / coinsForAllLetters);
+            highestLevel / 10);
 
         if (OnGameEnd != null)
         {
@@ -222,7 +222,7 @@ public class GameManager : MonoBehaviour
                 // level. For example, CurrentLevel 9 with 30 levels uses 10 / 10 = background 1,
                 // while the last level uses its own index.
                 int nextLevel_offset = (CurrentLevel + 1) < levels.Length ? CurrentLevel + 1 : CurrentLevel;
-                int bgIndex = nextLevel_offset / coinsForAllLetters;
+                int bgIndex = nextLevel_offset / 10;
                 levelController.Spawn(levels[CurrentLevel % levels.Length], bgIndex);
                 // Stored 1-based, so level index 0 is saved as 1.
                 UserDetails.playerdetails.LastLevelPlayed = CurrentLevel + 1;
