@@ -1033,7 +1033,7 @@ public class GameManager : MonoBehaviour
             // every frame.
             if (IsBonusLevel && CurrentLevel >= 0)
             {
-                UserDetails.playerdetails.bonusLevelTimes[CurrentLevel] = DateTime.UtcNow.AddSeconds(86400);
+                UserDetails.playerdetails.bonusLevelTimes[CurrentLevel] = DateTime.UtcNow.AddSeconds(Details.bonusTimeLengthInSeconds);
             }
         }
 
