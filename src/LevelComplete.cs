@@ -110,7 +110,7 @@ public class LevelComplete : MonoBehaviour
     /// </summary>
     private bool AlreadyShown = false;
 
-    private bool NextLevelLockedByStars = false;
+    private bool NextLevelLockedByCharacter = false;
 
     /// <summary>
     /// Zero means forced adverts are off. HandleRemoteUpdate also falls back to 0 when the key is
@@ -271,9 +271,9 @@ public class LevelComplete : MonoBehaviour
         failedButtons.SetActive(false);
 
         // A next level that needs another character turns Next into a grey, non-clickable button.
-        nextButton.GetComponent<Collider>().enabled = !NextLevelLockedByStars;
-        nextButton.GetComponent<ColourCycle>().enabled = !NextLevelLockedByStars;
-        nextButton.GetComponent<tk2dSlicedSprite>().color = !NextLevelLockedByStars ? k_buttonColorEnabled : k_buttonColorDisabled;
+        nextButton.GetComponent<Collider>().enabled = !NextLevelLockedByCharacter;
+        nextButton.GetComponent<ColourCycle>().enabled = !NextLevelLockedByCharacter;
+        nextButton.GetComponent<tk2dSlicedSprite>().color = !NextLevelLockedByCharacter ? k_buttonColorEnabled : k_buttonColorDisabled;
     }
     public void ActivateBonusButtons()
     {
@@ -472,15 +472,15 @@ public class LevelComplete : MonoBehaviour
 
                 UserDetails.SetLevelScore( sessionStats.level, sessionStats.score );
 
-                // The last level has no next level, so NextLevelLockedByStars keeps its previous
-                // value.
+                // The last level has no next level, so NextLevelLockedByCharacter keeps its
+                // previous value.
                 if ( GameManager.Instance.Levels.Length > sessionStats.level + 1 )
                 {
                     Level nextLevel = GameManager.Instance.Levels[sessionStats.level + 1];
 
                     string characterId = CharacterManager.Instance.CurrentCharacter.CharacterID;
 
-                    NextLevelLockedByStars = (nextLevel.RequiresCharacter && characterId != nextLevel.CharacterID);
+                    NextLevelLockedByCharacter = (nextLevel.RequiresCharacter && characterId != nextLevel.CharacterID);
                 }
 
                 ActivateCompleteButtons();
