@@ -546,11 +546,11 @@ public class LevelComplete : MonoBehaviour
     /// </summary>
     private void TweenStar(Transform transform)
     {
-        var tween1 = new GoTween(transform, 0.4f, new GoTweenConfig().scale(2, false));
-        var tween2 = new GoTween(transform, 0.3f, new GoTweenConfig().scale(1, false));
+        var growTween = new GoTween(transform, 0.4f, new GoTweenConfig().scale(2, false));
+        var shrinkTween = new GoTween(transform, 0.3f, new GoTweenConfig().scale(1, false));
 
         GoTweenChain chain = new GoTweenChain();
-        chain.append(tween1).appendDelay(0.4f).append(tween2);
+        chain.append(growTween).appendDelay(0.4f).append(shrinkTween);
 
         chain.play();
     }
