@@ -250,13 +250,13 @@ public class GatchaMachine : MonoBehaviour
 	{		
 		Vector3 originalScale = transform.localScale;
 		Vector3 targetScale = transform.localScale * scaleTo;
-		GoTween tween = new GoTween (transform, timeIn, new GoTweenConfig ().scale (targetScale, false).setEaseType(GoEaseType.SineOut));		
+		GoTween growTween = new GoTween (transform, timeIn, new GoTweenConfig ().scale (targetScale, false).setEaseType(GoEaseType.SineOut));		
 		Timer.In (timeIn, Celebration);
-		GoTween tween2 = new GoTween (transform, timeOut, new GoTweenConfig ().scale (originalScale, false).setEaseType(GoEaseType.SineIn));
+		GoTween shrinkTween = new GoTween (transform, timeOut, new GoTweenConfig ().scale (originalScale, false).setEaseType(GoEaseType.SineIn));
 		GoTweenChain chain = new GoTweenChain ();
 		// Grow, hold for timeIn, then shrink. With 0.4 s each, the prize is back to size at 1.2 s.
 		// Celebration fires at the peak.
-		chain.append (tween).appendDelay (timeIn).append (tween2);
+		chain.append (growTween).appendDelay (timeIn).append (shrinkTween);
 
 		chain.play ();
 	}
