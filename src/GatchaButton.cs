@@ -6,7 +6,7 @@ public class GatchaButton : MonoBehaviour {
 	[SerializeField]
 	private tk2dTextMesh _timer;
 
-	private tk2dSpriteAnimator sprite;
+	private tk2dSpriteAnimator animator;
 
 
 	void RefreshGatchaButton()
@@ -14,7 +14,7 @@ public class GatchaButton : MonoBehaviour {
 		if (UserDetails.playerdetails == null)
 			return;
 		
-		if (sprite == null)
+		if (animator == null)
 			return;
 
 		// Free roll needs at least 8 fruit and a free-roll time that is now or already past.
@@ -24,15 +24,15 @@ public class GatchaButton : MonoBehaviour {
 		bool enoughForGatcha = UserDetails.playerdetails.Currency > 300 || freeFruitGatcha || UserDetails.playerdetails.FreeGatchaRolls > 0;
 
 		if (enoughForGatcha)
-			sprite.Play ("Flashing");
+			animator.Play ("Flashing");
 		else
-			sprite.Play ("Nothing");
+			animator.Play ("Nothing");
 
 	}
 
 	void Awake()
 	{		
-		sprite = GetComponent<tk2dSpriteAnimator> ();
+		animator = GetComponent<tk2dSpriteAnimator> ();
 		MenuManager.OnCoinsBought += RefreshGatchaButton;		
 	}
 
