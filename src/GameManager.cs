@@ -145,15 +145,15 @@ public class GameManager : MonoBehaviour
         UserDetails.ARCADEMODE = false;
 
         // Get the current level to spawn for the overworld here
-        int HighestLevel = UserDetails.playerdetails.HighestLevel;
+        int highestLevel = UserDetails.playerdetails.HighestLevel;
 
         // to spawn the proper level here for the overworld
         // get the highest level will give us a level spawned
         // spawn a generic level for that highest level, do not set
         // the game state to be in play
         levelController.SpawnBackground(
-            this.levels[HighestLevel % this.levels.Length],
-            HighestLevel / coinsForAllLetters);
+            this.levels[highestLevel % this.levels.Length],
+            highestLevel / 10);
 
         if (OnGameEnd != null)
         {
@@ -222,7 +222,7 @@ public class GameManager : MonoBehaviour
                 // level. For example, CurrentLevel 9 with 30 levels uses 10 / 10 = background 1,
                 // while the last level uses its own index.
                 int nextLevel_offset = (CurrentLevel + 1) < levels.Length ? CurrentLevel + 1 : CurrentLevel;
-                int bgIndex = nextLevel_offset / coinsForAllLetters;
+                int bgIndex = nextLevel_offset / 10;
                 levelController.Spawn(levels[CurrentLevel % levels.Length], bgIndex);
                 // Stored 1-based, so level index 0 is saved as 1.
                 UserDetails.playerdetails.LastLevelPlayed = CurrentLevel + 1;
@@ -1033,7 +1033,7 @@ public class GameManager : MonoBehaviour
             // every frame.
             if (IsBonusLevel && CurrentLevel >= 0)
             {
-                UserDetails.playerdetails.bonusLevelTimes[CurrentLevel] = DateTime.UtcNow.AddSeconds(86400);
+                UserDetails.playerdetails.bonusLevelTimes[CurrentLevel] = DateTime.UtcNow.AddSeconds(Details.bonusTimeLengthInSeconds);
             }
         }
 
