@@ -637,7 +637,7 @@ public class LevelController : MonoBehaviour {
 
             // The prefab is inactive at this point, so the clone is created inactive. Its fields
             // are set before SetActive(true) and Spawn run.
-            LevelTile tileObject = Instantiate(tilePrefabObj, transform, false) as LevelTile;
+            LevelTile tileObject = Instantiate(tilePrefabObj, transform, false);
             tileObject.name = string.Format("{0}-{1}x{2}", CurrentLevel.name, x, y);
             tileObject.transform.localPosition = GetLevelPosition(x, y) + tileOffset;
             tileObject.LevelPosition = pos;
@@ -766,7 +766,7 @@ public class LevelController : MonoBehaviour {
 
         // Hide the prefab before copying it
         playerPrefab.gameObject.SetActive(false);
-        player = Instantiate(playerPrefab, transform, false) as Player;
+        player = Instantiate(playerPrefab, transform, false);
         player.name = "Player";
         player.transform.localPosition = GetLevelPosition(position);
         player.LevelPosition = position;
@@ -793,7 +793,7 @@ public class LevelController : MonoBehaviour {
             int randPos = i < spawnPoints.Length ? spawnPoints[i] : GetFreePosition();
 
             // Create the enemy
-            Enemy enemy = Instantiate(enemyPrefabs[i], transform, false) as Enemy;
+            Enemy enemy = Instantiate(enemyPrefabs[i], transform, false);
             enemy.transform.localPosition = GetLevelPosition( randPos );
             enemy.LevelPosition = randPos;
             enemy.SourcePrefab = enemyPrefabs[i];
@@ -823,7 +823,7 @@ public class LevelController : MonoBehaviour {
                 firstSpawnPoint = GetFreePosition();
             }
 
-            Enemy coinThiefObj = Instantiate(coinThiefPrefab, transform, false) as Enemy;
+            Enemy coinThiefObj = Instantiate(coinThiefPrefab, transform, false);
             coinThiefObj.transform.localPosition = GetLevelPosition(firstSpawnPoint);
             coinThiefObj.LevelPosition = firstSpawnPoint;
             coinThiefObj.SourcePrefab = coinThiefPrefab;
@@ -857,7 +857,7 @@ public class LevelController : MonoBehaviour {
             bitPrefabs[i].gameObject.SetActive(false);
 
             // Create the bit
-            Bit bit = Instantiate(bitPrefabs[i], transform, false) as Bit;
+            Bit bit = Instantiate(bitPrefabs[i], transform, false);
             bit.name = string.Format("Bit ({0})", colors[i]);
             bit.Color = colors[i];
             // All bits start dimmed and uncollectable. OnBitCollected(null) below enables the
@@ -912,7 +912,7 @@ public class LevelController : MonoBehaviour {
                 continue;
             }
 
-            Coin coin = Instantiate(coinPrefab, transform, false) as Coin;
+            Coin coin = Instantiate(coinPrefab, transform, false);
             coin.name = "Coin";
             PositionCollectable(coin, freePosition);
             coins.Add(coin);
@@ -935,7 +935,7 @@ public class LevelController : MonoBehaviour {
         fruitPrefab.gameObject.SetActive(false);
 
         for (int i = 0; i < types.Length; i++) {
-            Fruit fruit = Instantiate(fruitPrefab, transform, false) as Fruit;
+            Fruit fruit = Instantiate(fruitPrefab, transform, false);
             fruit.name = string.Format("Fruit ({0})", types[i]);
             fruit.FruitType = types[i];
             fruit.LevelPosition = -1;
@@ -971,7 +971,7 @@ public class LevelController : MonoBehaviour {
 
             // Create an instance of the letter prefab and store it
             Letter.eCharacter type = (Letter.eCharacter)(currentWord[i] - 'A');
-            Letter letter = Instantiate(letterPrefab, transform, false) as Letter;
+            Letter letter = Instantiate(letterPrefab, transform, false);
             letter.name = string.Format("Letter ({0})", type);
             letter.Character = type;
             letter.LevelPosition = -1;
@@ -1029,7 +1029,7 @@ public class LevelController : MonoBehaviour {
 
         // Create an instance of the powerup prefab and store it
         powerupPrefab.gameObject.SetActive(false);
-        Powerup createdPowerup = Instantiate(powerupPrefab, transform, false) as Powerup;
+        Powerup createdPowerup = Instantiate(powerupPrefab, transform, false);
         createdPowerup.name = string.Format("Powerup ({0})", type);
         createdPowerup.PowerupType = type;
         createdPowerup.LevelPosition = -1;
@@ -1328,7 +1328,7 @@ public class LevelController : MonoBehaviour {
                 data.Prefab.gameObject.SetActive(false);
 
                 // Create the enemy
-                Enemy enemy = Instantiate(data.Prefab, transform, false) as Enemy;
+                Enemy enemy = Instantiate(data.Prefab, transform, false);
                 enemy.transform.localPosition = GetLevelPosition(spawnPoint);
                 enemy.LevelPosition = spawnPoint;
                 enemy.SourcePrefab = data.Prefab;
