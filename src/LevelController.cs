@@ -898,7 +898,7 @@ public class LevelController : MonoBehaviour {
         if (GameManager.Instance != null && GameManager.Instance.IsBonusLevel) {
             // Bonus levels fill three quarters of the free tiles, minus one, using integer
             // arithmetic. For example, 21 free tiles give (20 * 3) / 4 = 15 coins.
-            amountToSpawn = (int)(availableTiles.Count - 1) * 3/4;
+            amountToSpawn = (availableTiles.Count - 1) * 3/4;
         }
 
         coinPrefab.gameObject.SetActive(false);
