@@ -750,7 +750,7 @@ public class LevelController : MonoBehaviour {
                 if (mv != null) {
                     // Only movable tiles listed in the trigger's positions react to it. Other tile
                     // types at those positions are ignored.
-                    TRIGGER.OnSwitchToggle += new Action<LevelTrigger>(mv.OnSwitchToggle);
+                    TRIGGER.OnSwitchToggle += mv.OnSwitchToggle;
                     mv.SetMaterial(MOVABLE);
                 }
             }
