@@ -31,17 +31,17 @@ public class PauseMenuObjectives : MonoBehaviour
 		}
 
 		SessionStats sessionStats = GameManager.Instance.GetCurrentSessionStats();
-		int stars = UserDetails.playerdetails.levelStars[sessionStats.level];
+		int levelStars = UserDetails.playerdetails.levelStars[sessionStats.level];
 
 		Level level = LevelController.Instance.CurrentLevel;
 		for (int i = 0; i < 3; i++)
 		{
 			ObjectiveData objectiveData = level.GetObjectiveData(i);
 
-			int enumAsInt = 1 << i;			
+			int mask = 1 << i;			
 			// A goal counts as done if it was saved in an earlier run or is met in the current
 			// session.
-			bool loadedObjectiveComplete = (stars & enumAsInt) == enumAsInt;
+			bool loadedObjectiveComplete = (levelStars & mask) == mask;
 			bool currentObjectiveComplete = objectiveData.IsComplete(level, sessionStats);
 
 			this.ticks[i].gameObject.SetActive(loadedObjectiveComplete || currentObjectiveComplete);
