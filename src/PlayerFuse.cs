@@ -84,18 +84,18 @@ public class PlayerFuse : MonoBehaviour
     }
     void LateUpdate()
     {
-        float get = 1;
+        float fusePercent = 1;
         // Each segment owns an equal share of the fuse; with 4 segments plus flame that share is
         // 0.2.
         float segmentPercentOf = 1f / segments.Length;
         if (levelTimer != null)
         {
-            get = (levelTimer.GameTimer / levelTimer.MaxTimer);
+            fusePercent = (levelTimer.GameTimer / levelTimer.MaxTimer);
         }
 
         // Never shorter than fuseMinPercent. Example: min 0.2, timer half left gives 0.2 + 0.5*0.8
         // = 0.6.
-        get = fuseMinPercent + get * (1 - fuseMinPercent);
+        fusePercent = fuseMinPercent + fusePercent * (1 - fuseMinPercent);
 
         for (int index = 0; index < segments.Length; index++)
         {
@@ -115,7 +115,7 @@ public class PlayerFuse : MonoBehaviour
             float previousMagnitude = (parent - progress).magnitude;
             // Segments whose share is used up shrink to zero length towards their parent; only
             // shrinking is applied, never growth.
-            float targetMagnitude = Mathf.Lerp(0, maxDistance, (get - (index * segmentPercentOf)) / segmentPercentOf);
+            float targetMagnitude = Mathf.Lerp(0, maxDistance, (fusePercent - (index * segmentPercentOf)) / segmentPercentOf);
 
             if (previousMagnitude > targetMagnitude)
                 progress = Vector3.MoveTowards(progress, parent, previousMagnitude - targetMagnitude);
