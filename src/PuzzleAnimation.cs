@@ -54,11 +54,11 @@ public class PuzzleAnimation : MonoBehaviour
 			Go.killAllTweensWithTarget(_puzzlePieces[i]);
 			Vector3 targetPos = _puzzlePieceTargets[i].localPosition;
 			float angle = Random.value * Mathf.PI * 2;
-			float c = 20 * Mathf.Sin(angle);
-			float s = 20 * Mathf.Cos(angle);
+			float sin = 20 * Mathf.Sin(angle);
+			float cos = 20 * Mathf.Cos(angle);
 			// Rotating (20, 20) by a random angle places each piece at a random direction around
 			// its target.
-			_puzzlePieces[i].localPosition = targetPos + new Vector3(s - c, c + s);
+			_puzzlePieces[i].localPosition = targetPos + new Vector3(cos - sin, sin + cos);
 
 			if (i < bitsCollected)
 			{
