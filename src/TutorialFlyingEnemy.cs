@@ -53,18 +53,18 @@ public class TutorialFlyingEnemy : ITutorial {
                 // The enemy moves at 2.5 units/s and the player at 2, so the enemy always catches
                 // up.
                 flyingEnemy.position = Vector3.MoveTowards(flyingEnemy.position, player.position, 2.5f * Time.deltaTime);
-                float bDst = Vector3.Distance(flyingEnemy.position, player.position);
+                float enemyDistance = Vector3.Distance(flyingEnemy.position, player.position);
                 // This is checked before the player moves, so the loop ends on contact.
-                if(bDst < 0.25f) {
+                if(enemyDistance < 0.25f) {
                     break;
                 }
 
                 player.position = Vector3.MoveTowards(player.position, playerTarget, 2f * Time.deltaTime);
-                float pDst = Vector3.Distance(player.position, playerTarget);
+                float targetDistance = Vector3.Distance(player.position, playerTarget);
 
                 // Turn around at each end tile: the front animation plays going down, and the
                 // flipped back animation going up.
-                if(pDst < 0.05) {
+                if(targetDistance < 0.05) {
                     movingDown = !movingDown;
                     playerTarget = movingDown ? bottomTile : topTile;
                     playerAnimator.Animation = AtlasAnimation.GetAnimation(movingDown ? "FrontMove" : "BackMove");
