@@ -64,8 +64,8 @@ public class TutorialCoinThief : ITutorial {
             // 0.85 s covers the 0.4 s grow and the 0.2 s shrink, plus a short pause.
             yield return new WaitForSeconds(0.85f);
 
-            ParticleSystem collectFx2 = Instantiate(coinParticles);
-            collectFx2.transform.position = thief.transform.position;
+            ParticleSystem releaseFx = Instantiate(coinParticles);
+            releaseFx.transform.position = thief.transform.position;
             yield return new WaitForSeconds(1);
         }
     }
