@@ -472,9 +472,9 @@ public class UserDetails : MonoBehaviour
 
 		// Fires 91 hours after today's UTC midnight; called at 10:00 UTC that is 81 hours from
 		// now.
-		int timeDiff2 = Mathf.CeilToInt((float)(new DateTime(dateTime.Year, dateTime.Month, dateTime.Day).AddSeconds(Details.afkNotificationTimeInSeconds) - dateTime).TotalSeconds);
+		int afkTimeDiff = Mathf.CeilToInt((float)(new DateTime(dateTime.Year, dateTime.Month, dateTime.Day).AddSeconds(Details.afkNotificationTimeInSeconds) - dateTime).TotalSeconds);
 		UM_NotificationController.Instance.ScheduleLocalNotification(
-			"Short Fused!", "Got what it takes to conquer the maze? Play now and set a new record! 😉", timeDiff2
+			"Short Fused!", "Got what it takes to conquer the maze? Play now and set a new record! 😉", afkTimeDiff
 			);
 	}
 
