@@ -91,9 +91,9 @@ public class WordCollectionUI : MonoBehaviour
 		}
 	}
 
-	private void SetLetterMesh(tk2dTextMesh meshFilter, char character)
+	private void SetLetterMesh(tk2dTextMesh textMesh, char character)
 	{
-		meshFilter.text = character.ToString();
+		textMesh.text = character.ToString();
 	}
 
 	void OnAllLettersCollected()
