@@ -126,7 +126,7 @@ public class WordCollectionUI : MonoBehaviour
 			Transform letter = letters[indices[i]].transform;
 			Go.to(letter, successDuration,
 				new GoTweenConfig()
-						.scale(2, false)
+						.scale(successSize, false)
 						.setEaseType(GoEaseType.BackOut)
 						.setDelay(i * successDuration)
 						.onComplete((tween) =>
@@ -162,7 +162,7 @@ public class WordCollectionUI : MonoBehaviour
 			Transform letter = letters[indices[i]].transform;
 			Go.to(letter, successDuration,
 				new GoTweenConfig()
-						.scale(2, false)
+						.scale(successSize, false)
 						.setEaseType(GoEaseType.BackOut)
 						.setDelay(i * successDuration)
 						.onComplete((tween) =>
