@@ -566,7 +566,7 @@ public class Player : MonoBehaviour, ILevelPosition
         speedBoostScaler = RemoteSettings.GetFloat("SpeedPowerupMultiplier", 1.5f);
         transform.localScale = Vector3.one * defaultScale;
 
-        CalculalteMovementSpeed();
+        CalculateMovementSpeed();
     }
 
     void OnDestroy()
@@ -586,7 +586,7 @@ public class Player : MonoBehaviour, ILevelPosition
     /// Base speed plus a step per level band, scaled by the character's multiplier. Example: arcade
     /// level 25, increment 0.5, every 10: 3.625 + 0.5*2 = 4.625 before the multiplier.
     /// </summary>
-    private void CalculalteMovementSpeed()
+    private void CalculateMovementSpeed()
     {
         if (UserDetails.ARCADEMODE)
         {
