@@ -169,7 +169,7 @@ public class LevelTimer : MonoBehaviour
 
         SetTimerByGameMode();
 
-        ResetFuzeSections();
+        ResetFuseSections();
 
         ResetScale();
 
@@ -411,7 +411,7 @@ public class LevelTimer : MonoBehaviour
         TimerDisplayText.text = ((int)GameTimer).ToString();
     }
 
-    private void ResetFuzeSections()
+    private void ResetFuseSections()
     {
         foreach (tk2dSprite fuse in FuseSections)
         {
@@ -438,7 +438,7 @@ public class LevelTimer : MonoBehaviour
 
         ResetScale();
         // The fuse and notch timing restart from full MaxTimer, whatever time remains.
-        ResetFuzeSections();
+        ResetFuseSections();
 
         pulsingTimer           = false;
 
