@@ -123,7 +123,7 @@ public class Pathfinding
     /// <summary>
     /// World vector per direction: North is +X and East is -Z, not the grid's y axis.
     /// </summary>
-    public static Vector3 DirectorVector(eDirection direction)
+    public static Vector3 DirectionVector(eDirection direction)
     {
         switch (direction)
         {

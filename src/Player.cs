@@ -319,7 +319,7 @@ public class Player : MonoBehaviour, ILevelPosition
                 bool playerIsClose = deltaPosition.sqrMagnitude <= turnTolerance * turnTolerance;
                 // Turn only once the tile centre is not behind the player, or the player is within
                 // turnTolerance of it, so the character does not snap back to a tile it passed.
-                if (Vector3.Dot(deltaPosition, Pathfinding.DirectorVector(FacingDirection)) >= 0f || playerIsClose)
+                if (Vector3.Dot(deltaPosition, Pathfinding.DirectionVector(FacingDirection)) >= 0f || playerIsClose)
                 {
                     path = nextPath;
                     pathIndex = 0;
@@ -327,7 +327,7 @@ public class Player : MonoBehaviour, ILevelPosition
                     deltaPosition = level.GetLevelPosition(path[1]) - transform.localPosition;
                     // If the second tile lies behind the old facing, skip the first step so the
                     // player does not walk back.
-                    if (Vector3.Dot(deltaPosition, Pathfinding.DirectorVector(FacingDirection)) < 0f)
+                    if (Vector3.Dot(deltaPosition, Pathfinding.DirectionVector(FacingDirection)) < 0f)
                         pathIndex = 1;
 
                     movingDirection = inputDirection;
